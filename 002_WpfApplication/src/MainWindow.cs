@@ -1,0 +1,1155 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Diagnostics;
+
+using System.IO;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Interop;
+using System.Windows.Shapes;
+using System.Windows.Threading;
+
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
+using System.Windows.Media.Animation;
+using Microsoft.VisualBasic.FileIO;
+
+using Microsoft.Win32;
+using System.Security;
+
+
+
+
+namespace WpfApplication
+{
+    public partial class MainWindow : Window, IWin_Draggable, IWin_SchedulerAddDlgNotifier, WebBrowserOnTransparentWindow.IWebBrowserOverlayNotifier
+    {
+        #region menber var
+
+        bool bRegisted;
+
+        const double fThreshold = 0.03f;
+        const int nWaitTime = 500;
+        
+        bool bOverThreshold_back;
+
+        uint nRecordings;
+        uint nPlayings;
+        uint nGhostRecords;
+        uint nShifts;
+
+        Win_GhostBtn win_ghostBtn;
+        Win_Preference win_Preference;
+        Win_ShutDownDlg win_Shutdown;
+        Win_TargetDevice_Popup win_targetPopup;
+        Win_Timer win_timer;
+
+        const double h_min = 170;
+        const double w_min = 240;
+        const double h_default = 350;
+        const double w_default = 247;
+        const double w_defaultsub = 247;
+        const double w_defaultopen = 247 * 2;
+
+        bool bUseLog;
+        string strLogPath;
+        bool bNeedLameMP3;
+
+        uint MsgMilChannelNotify;
+
+
+        bool bMin;
+
+        bool bEditmode;
+
+        DIRECTION dir;
+        AnimationType type_Vis;
+        AnimationType type_time;
+
+        double fWidth_sub_back;
+
+        enum DIRECTION
+        {
+            DOWN = 0,
+            TOP,
+            LEFT,
+            RIGHT,
+        }
+
+        enum AnimationType
+        {
+            HIDE = 0,
+            SHOW
+        }
+
+
+        int nTickBegin;
+        int nTargetTime;
+        System.Timers.Timer tmr;
+
+
+        enum StopType
+        {
+            STOP_ONLY = 0,
+            STOP_BYTIMER,
+            STOP_BYTIMER_PCOFF,
+            STOP_BYTIMER_PROGOFF,
+            STOP_BYTIMER_SLEEP,
+        }
+        StopType stoptype;
+
+
+        bool monitoring;
+
+        EasyHook.LocalHook CreateConnectHook;
+        IntPtr m_Lib;
+
+        string AppDataPath;
+        string AppDataTempPath;
+
+        bool bRtmpSrvRunning;
+        Process pro2;
+
+        #endregion
+
+        #region controls
+
+        internal Hardcodet.Wpf.TaskbarNotification.TaskbarIcon NotifyIcon;
+        internal ContentControl area_top_titlebar;
+        internal Border Titlebar;
+        internal Button Btn_exit;
+        internal Border area_main_view;
+        internal Border area_infoad;
+        internal Border _webBrowserPlacementTarget;
+        internal ColumnDefinition col_main;
+        internal ColumnDefinition col_splitter;
+        internal ColumnDefinition col_sub;
+        internal DockPanel area_infobutton;
+        internal CustomFadeButton btn_pcsound;
+        internal CustomFadeButton btn_mic;
+        internal Con_SimpleVis vis_simple;
+        internal ComboBox combo_device_target;
+        internal ComboBoxItem comboitem_pcsound;
+        internal ComboBoxItem comboitem_mic;
+        internal Button btn_listToggle;
+        internal Con_Vis con_vis;
+        internal Grid bg;
+        internal DockPanel area_time;
+        internal Grid area_mainbutton;
+        internal Grid area_pauseshift;
+        internal Button Btn_pause;
+        internal Button Btn_pause_;
+        internal Button Btn_shift;
+        internal DockPanel area_mainbutton_;
+        internal Grid area_recanimation;
+        internal Ellipse ellipse_rec_animation_1;
+        internal Ellipse ellipse_rec_animation_2;
+        internal Ellipse ellipse_rec_animation_3;
+        internal CustomMainActivatedButton Btn_stop;
+        internal CustomMainActivatedButton Btn_rec;
+        internal Border area_sub;
+        internal Grid AdditionalPannelTabButton;
+        internal RadioButton RadioBtnRecordings;
+        internal Grid GridRecordingsBadge;
+        internal Border EllipseRecordingsBadge;
+        internal Label TextBlockRecordingsBadge;
+        internal RadioButton RadioBtnSchedules;
+        internal Grid GridSchedulesBadge;
+        internal Border EllipseSchedulesBadge;
+        internal Label TextBlockSchedulesBadge;
+        internal RadioButton RadioBtnCurrentTasks;
+        internal Grid GridCurrentTasksBadge;
+        internal Border EllipseCurrentTasksBadge;
+        internal Label TextBlockCurrentTasksBadge;
+        internal DockPanel GridRecordings;
+        internal Label LabelPlayTime;
+        internal Label LabelPlayTotalTime;
+        internal CustomSlider SliderPlay;
+        internal Grid list_controls;
+        internal TextBlock txt_count_list_sel;
+        internal ListView ListviewPlayList;
+        internal Grid warning_noitem;
+        internal Border warning_now_deleting;
+        internal DockPanel GridSchedules;
+        internal Button btn_timer;
+        internal ListView ListviewScheduleList;
+        internal Grid warning_noscheduleritem;
+        internal Grid GridTasks;
+        internal ListView ListviewTaskList;
+        internal Grid warning_notaskitem;
+        internal WebBrowser browser;
+        internal Label LabelTest;
+        internal TextBox TextboxRadioUrl;
+        internal Button BtnRadioRec;
+        internal Button BtnRadioPause;
+        internal Button BtnRadioStop;
+        internal RadioButton RadioRadioPlay;
+        internal RadioButton RadioRadioRec;
+        internal RadioButton RadioRadioPlayRec;
+        internal Label LabelRadioUrl;
+        internal Label LabelRadioTitle;
+        internal Label LabelRadioName;
+        internal Label LabelRadioState;
+        internal TextBox TextboxRtmpUrl;
+        internal TextBox TextboxRtmpFile;
+        internal Button Btn_tray;
+        internal Button Btn_balloontip;
+        internal Button Btn_balloontip2;
+
+        #endregion
+
+        #region callbackRegist
+        void RegistCallback()
+        {
+            if(null != gomrec)
+            {
+                bRegisted = true;
+                gomrec.SetCallbackFunc_Command(CallbackFunc_Command);
+            }
+        }
+
+        void UnRegistCallback()
+        {
+            if (null != gomrec)
+            {
+                bRegisted = false;
+                gomrec.UnSetCallbackFunc_Command();
+            }
+        }
+
+        WebBrowserOnTransparentWindow.WebBrowserOverlay wbo;
+        bool bLoaded;
+        bool bMuteSysSound_back;
+
+        #endregion
+
+        private void CallbackFunc_Command(NamespaceManaged.CONTROLLER_CALLBACK cbcmd, IntPtr lParam, IntPtr wParam)
+        {
+            if (false == bRegisted)
+                return;
+
+
+            switch(cbcmd)
+            {
+                case NamespaceManaged.CONTROLLER_CALLBACK.VOLPEAK:
+                    unsafe
+                    {
+                        float* peak = (float*)lParam.ToPointer();
+                        CallbackFunc_VolPeak(*peak);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.STATECHANGED:
+                    {
+                        int new_state = (int)lParam;
+                        int nCount = (int)wParam & 0x7FFFFFFF;
+                        bool bByAuto = ((((int)wParam & 0x80000000) == 0) ? false : true);
+
+                        CallbackFunc_StateChanged(new_state, nCount, bByAuto);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.RECTIME:
+                    unsafe
+                    {
+                        float* time = (float*)lParam.ToPointer();
+                        CallbackFunc_RecTime(*time);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.DATAFILL:
+                    unsafe
+                    {
+                        short* pShortData = (short*)lParam;
+                        int nSize = (int)wParam;
+
+                        CallbackFunc_DataFill(pShortData, nSize);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.PLAYTIME:
+                    unsafe
+                    {
+                        float* time = (float*)lParam.ToPointer();
+                        CallbackFunc_PlayTime(*time);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.PLAYSTAT:
+                    {
+                        NamespaceManaged.eBASSPLAYERSTATE state = (NamespaceManaged.eBASSPLAYERSTATE)lParam;
+                        CallbackFunc_PlayState(state);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.PLAYERROR:
+                    {
+                        int nError = (int)lParam;
+                        CallbackFunc_PlayErrNotify(nError);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_STATECHANGED:
+                    {
+                        int nID = (int)lParam;
+                        NamespaceManaged.eRadioState state = (NamespaceManaged.eRadioState)wParam;
+
+                        CallbackFunc_RadioStateChanged(nID, state);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_ERROR:
+                    {
+                        int nID = (int)lParam;
+                        NamespaceManaged.eRadioError err = (NamespaceManaged.eRadioError)wParam;
+
+                        CallbackFunc_RadioErrorNotify(nID, err);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_ICYINFO:
+                    {
+                        int nID = (int)lParam;
+                        CallbackFunc_RadioIcyNotify(nID);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_METAINFO:
+                    {
+                        int nID = (int)lParam;
+                        string str = Marshal.PtrToStringUni(wParam);
+
+                        CallbackFunc_RadioMeta(nID, str);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_BUFFERING:
+                    {
+                        int nID = (int)lParam;
+                        int percent = (int)wParam;
+
+                        CallbackFunc_RadioBuffering(nID, percent);
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.Re_Scheduler:
+                    {
+                        int nID = (int)lParam;
+                        int type = (int)wParam;//stop or start
+
+                        CallbackFunc_SchedulerAlarm(nID, type);     
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.SHUTDOWN:
+                    {
+                        CallbackFunc_ShutDown();
+                    }
+                    break;
+
+                case NamespaceManaged.CONTROLLER_CALLBACK.FAILCAPTURE:
+                    {
+                        CallbackFunc_FailEndpointCapture();
+                    }
+                    break;
+
+                default:
+                    break;
+            }
+        }
+
+
+
+
+        bool bTray;
+
+
+        System.Windows.Controls.ListViewItem LastSelectedItem;
+
+        Process pro;
+
+
+
+        private void CallbackFunc_VolPeak(float f)
+        {
+            vm.fVolPeak = f*100;
+            vm.str_volpeak = string.Format("{0:F2}", f);
+
+
+            if (null != win_Preference)
+            {
+                win_Preference.CallbackFunc_VolPeak(f);
+            }
+
+
+            {
+                bool bOver = (f >= fThreshold);
+
+                if (bOver != bOverThreshold_back)
+                {
+                    if (bOver)
+                    {
+                        if (false == watch.IsRunning)
+                        {
+                            watch.Stop();
+                            watch.Start();
+                        }
+
+                        if (nWaitTime < watch.ElapsedMilliseconds)
+                        {
+                            watch.Stop();
+                            bOverThreshold_back = bOver;
+                        }
+                    }
+                    else
+                    {
+                        bOverThreshold_back = bOver;
+                    }
+                }
+
+                if (NamespaceManaged.eBASSPLAYERSTATE.STATE_PLAYING == vm.playerstate)
+                {
+                    bOverThreshold_back = false;
+                }
+
+                if (null != vis_simple)
+                {
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                    {
+                        vis_simple.SetAnimation(bOverThreshold_back);
+
+                    }));
+                }
+            }
+        }
+
+
+
+        private void CallbackFunc_StateChanged(int state_new, int nCount, bool bByAuto)
+        {
+            {
+                if (MainWindowViewModel.RECSTATE.STATE_BEGINREC == vm.rec_state && 2 == state_new)
+                {
+                    CallbackFunc_NewRecording(nCount);
+                }
+                else if (MainWindowViewModel.RECSTATE.STATE_FINISHREC == vm.rec_state && 0 == state_new)
+                {
+                    CallbackFunc_EndRecording(nCount);
+                }
+
+                if ((int)vm.rec_state != state_new)
+                {
+                    vm.rec_state = (MainWindowViewModel.RECSTATE)state_new;
+
+                    if (null != win_timer)
+                    {
+                        win_timer.NotifyRecStateChanged(vm.rec_state);
+                    }
+                }
+
+
+
+                bool bShowMute = false;
+
+                if ((int)NamespaceManaged.eREC_STATE.STATE_MUTE == state_new)
+                {
+                    if (bByAuto)
+                    {
+                        bShowMute = true;
+                    }
+                }
+                else
+                {
+                    bShowMute = false;
+                }
+
+
+
+                if (null != con_vis)
+                {
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                    {
+                        con_vis.SetMuteState(bShowMute);
+
+                    }));
+                }
+            }
+        }
+
+
+        private void CallbackFunc_RecTime(float time)
+        {
+            vm.f_rectime = time;
+        }
+
+
+        private unsafe void CallbackFunc_DataFill(short* pShortData, int nSize)
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                vm.bConnected = true;
+                DrawVis(pShortData, nSize, false);
+            }));
+        }
+
+
+
+        private void CallbackFunc_NewRecording(int nCount)
+        {
+            NamespaceManaged.sRecInfo info;
+            string strFilePath = gomrec.GetLastRecFilePath();
+
+
+
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                LabelTest.Content = strFilePath;
+
+
+                //List deselect
+                foreach (ListViewItem lv in ListviewPlayList.Items)
+                {
+                    Con_Recordings item = lv.Content as Con_Recordings;
+
+                    if (null != item)
+                    {
+                        item.SetSelectedState(false, false);
+                    }
+                }
+
+                ListviewPlayList.SelectedIndex = -1;
+
+
+
+                //Add TaskList
+                TaskStruct stTask = new TaskStruct();
+
+                DateTime dt = DateTime.Now;
+
+                stTask.nID = 0; //append(top) add
+                stTask.nCount = nCount;
+                stTask.target = vm.enumRecTarget == NamespaceManaged.REC_TARGET.REC_PCSOUND ? TaskTarget.PCSOUND : TaskTarget.MICROPHONE;
+
+                info = gomrec.GetRecInfo_Ing();
+
+                if (info.bUseAutoFileNaming)
+                {
+                    string strPath = gomrec.GetCurRecFilePath();
+
+                    int nStart = strPath.LastIndexOf("\\") + 1;
+                    int nEnd = strPath.LastIndexOf(".") - nStart;
+                    string strName = strPath.Substring(nStart, nEnd);
+
+                    stTask.sName = strName;
+                }
+                else
+                {
+                    stTask.sName = this.FindResource("Tasks.noname").ToString();
+                }
+
+
+
+                stTask.sDate = dt.ToString("yyyy-MM-dd");
+                stTask.sTime = dt.ToString("HH:mm:ss");
+
+
+                AddTaskList(stTask);
+
+
+
+            }));
+        }
+
+
+
+        private void CallbackFunc_EndRecording(int nCount)
+        {
+            NamespaceManaged.sRecInfo info_rec = gomrec.GetRecInfo_Ing();
+            int nID = info_rec.nTimerID;
+
+            bool bFromScheduler = false;
+
+            if (NamespaceManaged.eRecCaller.CALLER_FROMSCHEDULER == info_rec.caller)
+            {
+                bFromScheduler = true;
+
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                }));
+            }
+
+            CancelRecordTimer();
+
+            bool bForceAutoName = false; //when timer stop
+
+
+            switch (stoptype)
+            {
+                case StopType.STOP_BYTIMER:
+                    bForceAutoName = true; //when timer stop
+                    break;
+
+                case StopType.STOP_BYTIMER_SLEEP:
+                    bForceAutoName = true; //when timer stop
+                    break;
+
+                case StopType.STOP_BYTIMER_PROGOFF:
+                    bForceAutoName = true; //when timer stop
+                    break;
+
+                case StopType.STOP_BYTIMER_PCOFF:
+                    bForceAutoName = true; //when timer stop
+                    break;
+
+                case StopType.STOP_ONLY:
+                    break;
+            }
+
+
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                CompleteTaskList(nID, nCount, bFromScheduler, bForceAutoName);
+            }));
+        }
+
+
+
+        private void CallbackFunc_PlayTime(float fTime)
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                foreach (ListViewItem lv in ListviewPlayList.Items)
+                {
+                    Con_Recordings item = lv.Content as Con_Recordings;
+
+                    if (null != item)
+                    {
+                        item.NotifySliderValue(fTime);
+                    }
+                }
+
+                SliderPlay.Value = fTime;
+
+
+                //time slider
+                uint totalSec = (uint)fTime;
+                uint min = (totalSec % 3600) / 60;
+                uint sec = (totalSec % 3600) % 60;
+
+                LabelPlayTime.Content = string.Format("{0:00}:{1:00}", min, sec);
+
+            }));
+        }
+
+        private void CallbackFunc_PlayState(NamespaceManaged.eBASSPLAYERSTATE state)
+        {
+            vm.playerstate = state;
+
+            if (NamespaceManaged.eBASSPLAYERSTATE.STATE_STOP == vm.playerstate)
+            {
+                CallbackFunc_PlayTime(0);
+            }
+
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                foreach (ListViewItem lv in ListviewPlayList.Items)
+                {
+                    Con_Recordings item = lv.Content as Con_Recordings;
+
+                    if (null != item)
+                    {
+                        item.NotifyPlayState(state);
+                    }
+                }
+            }));
+        }
+
+
+        private void CallbackFunc_PlayErrNotify(int err)
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                string strMessage = this.FindResource("Message.cannotplay_nodevice").ToString();
+                MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
+            }));
+        }
+
+
+
+        private void CallbackFunc_RadioStateChanged(int nID, NamespaceManaged.eRadioState state)
+        {
+            if (0 != nID)
+                return;
+
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                vm.nMainRadioState = state;
+
+                switch (state)
+                {
+                    case NamespaceManaged.eRadioState.STOP:
+                        {
+                            LabelRadioState.Content = "stop";
+
+                            LabelRadioUrl.Content = string.Empty;
+                            LabelRadioTitle.Content = string.Empty;
+                            LabelRadioName.Content = string.Empty;
+                        }
+                        break;
+
+                    case NamespaceManaged.eRadioState.PLAY:
+                        {
+                            LabelRadioState.Content = "play";
+                        }
+                        break;
+
+                    case NamespaceManaged.eRadioState.PAUSE:
+                        {
+                            LabelRadioState.Content = "pause";
+                        }
+                        break;
+                }
+            }));
+        }
+
+
+        private void CallbackFunc_RadioErrorNotify(int nID, NamespaceManaged.eRadioError err)
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                switch (err)
+                {
+                    case NamespaceManaged.eRadioError.OPEN_FILE:
+                        string strMessage = this.FindResource("Message.alert_radio_error_openfile").ToString();
+                        MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
+                        break;
+
+                    case NamespaceManaged.eRadioError.OPEN_URL:
+                        string strMessage2 = this.FindResource("Message.alert_radio_error_openfile").ToString();
+                        MessageDlgResult result2 = MessageDlg.Show(this, strMessage2, "", MessageDlgButton.OK, null);
+                        break;
+                }
+            }));
+        }
+
+        //icy-name or icy-url for radio streaming
+        private void CallbackFunc_RadioIcyNotify(int nID)
+        {
+            if (0 != nID)
+                return;
+
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                NamespaceManaged.sIcyInfo info = gomrec.GetRadioIcyInfo();
+
+                LabelRadioName.Content = info.strName;
+                LabelRadioUrl.Content = info.strUrl;
+            }));
+        }
+
+        private void CallbackFunc_RadioMeta(int nID, string str)
+        {
+            if (0 != nID)
+                return;
+
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                LabelRadioTitle.Content = str;
+            }));
+        }
+
+        private void CallbackFunc_RadioBuffering(int nID, int percent)
+        {
+            if (0 != nID)
+                return;
+
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                if (100 > percent)
+                {
+                    string str = percent.ToString();
+                    str += "%";
+
+                    LabelRadioUrl.Content = str;
+                }
+            }));
+        }
+
+
+        private void CallbackFunc_SchedulerAlarm(int nID, int type)
+        {
+            NamespaceManaged.sTimerinfo info = vm.GetSchedulerElement(nID);
+
+            if (null == info)
+                return;
+
+
+
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                ListViewItem lv = FindSchedulerItem(nID);
+
+                if (null != lv)
+                {
+                    Con_SchedulerList con = lv.Content as Con_SchedulerList;
+
+                    if (null == con)
+                        return;
+
+
+                    string strMessage = "";
+                    string strDescription = "";
+
+
+
+                    switch (type)
+                    {
+                        case 1:
+                            {
+                                strMessage = this.FindResource("Message.alert_start_schedule_rec").ToString();
+                                con.bScheduleIsNow = true;
+
+                                // rec target setting
+                                if (info.nTarget == NamespaceManaged.eSchedulerTarget.PC) //PC_Sound
+                                {
+                                    vm.enumRecTarget = NamespaceManaged.REC_TARGET.REC_PCSOUND;
+                                }
+                                else if (info.nTarget == NamespaceManaged.eSchedulerTarget.STREAM)//iCast
+                                {
+                                    if (NetworkInterface.GetIsNetworkAvailable()) //Stream available when only with network connnecting. 
+                                    {
+                                        AddTaskListStreamming(info);
+                                    }
+                                    else
+                                    {
+                                        strMessage = this.FindResource("Message.alert_network_not_abled").ToString();
+                                        con.bScheduleIsNow = false;
+                                    }
+                                }
+                                else if (info.nTarget == NamespaceManaged.eSchedulerTarget.RADIKO)//Radiko
+                                {
+                                    if (NetworkInterface.GetIsNetworkAvailable()) //Stream available when only with network connnecting. 
+                                    {
+                                        PushRadikoRecord(info);
+                                    }
+                                    else
+                                    {
+                                        strMessage = this.FindResource("Message.alert_network_not_abled").ToString();
+                                        con.bScheduleIsNow = false;
+                                    }
+
+                                }
+                            }
+                            break;
+
+                        case 2:
+                        case 3:  //3 is forced by calling stoplast
+                            {
+                                if (info.nTarget == NamespaceManaged.eSchedulerTarget.PC) //PC_Sound
+                                {
+                                }
+                                else if ((info.nTarget == NamespaceManaged.eSchedulerTarget.STREAM)
+                                    || (info.nTarget == NamespaceManaged.eSchedulerTarget.RADIKO))//iCast
+                                {
+                                    CompleteTaskList(info.nID, 0);
+
+
+                                    if (info.nTarget == NamespaceManaged.eSchedulerTarget.RADIKO)
+                                    {
+                                        FinishRadikoRecord(info);
+                                    }
+
+
+                                    //fileio start
+                                    string strPath = info.strPath;
+                                    int nCodec = info.nCodecIndex;
+                                    int nQuality = info.nQualityIndex;
+                                    string strFileNamingRule = info.strFileNamingRule;
+                                    int nFileNamingIndex = info.nFileNamingIndex;
+
+                                    string strFileNamingFormat = GetFileNamingStringFormat(strFileNamingRule, nFileNamingIndex);
+
+                                    string strPostfixString = null;
+
+                                    if (info.bCreateFolder)
+                                        strPostfixString = info.strComment;
+
+                                    string strCodec = gomrec.GetEncoderCodec(nCodec);
+
+                                    bool bNumbering = vm.HasNumbering(ref strFileNamingFormat, false);
+                                    string strFileName = vm.ConversionFileFormatStringAdvance(strFileNamingFormat, MainWindowViewModel.FORMATTYPE.TYPE_FULLPATH, true, strPostfixString, strCodec, info.strComment);
+
+                                    if (bNumbering)
+                                    {
+                                        vm.nLastNumbering += 1;
+                                    }
+
+
+
+                                    NamespaceManaged.sMYSAMPLEFORMATEX sFmt = gomrec.GetFormatEx(strCodec, nQuality);
+
+                                    int nTargetSamplerate = (int)sFmt.format.nSamplesPerSec;
+                                    int nTargetBitPerSample = (int)sFmt.format.nBitPerSample;
+
+
+                                    int nCommand = info.nCommand;
+
+
+                                    PostTratement(info.nID, strPath, strFileName, strCodec, sFmt, nCommand);
+                                    //fileio end
+
+                                    bool bOnce = ((!info.bMon) && (!info.bTue) && (!info.bWed) && (!info.bThu) && (!info.bFri) && (!info.bSat) && (!info.bSun));
+
+                                    if (bOnce)
+                                    {
+                                        RequestSchedulerItemSwitch(nID, false, false);
+                                    }
+                                    else
+                                    {
+                                        NamespaceManaged.sTimerinfo tinfo = vm.GetSchedulerElement(nID);
+                                        vm.EditSchedulerElement(tinfo);
+
+                                        if (null != tinfo)
+                                        {
+                                            if (0 != tinfo.nID)
+                                            {
+                                                NamespaceManaged.sTimerinfo tinfo2 = vm.GetSchedulerElement(tinfo.nID);
+
+                                                if (null != tinfo2)
+                                                {
+                                                    con.SetElement(tinfo2);
+                                                }
+                                                return;
+                                            }
+                                        }
+                                    }
+                                }
+
+                                strMessage = this.FindResource("Message.alert_end_schedule_rec").ToString();
+                                con.bScheduleIsNow = false;
+                            }
+                            break;
+
+                        case 0:
+                            break;
+                    }
+
+                    strDescription = info.strComment;
+
+                    ShowBalloon(strMessage, strDescription, 4000, System.Windows.Controls.Primitives.PopupAnimation.Fade);
+                }
+
+
+            }));
+        }
+
+
+        private void CallbackFunc_ShutDown()
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                win_Shutdown = Win_ShutDownDlg.GetInstance();
+                win_Shutdown.Owner = this;
+                win_Shutdown.Show();
+            }));
+        }
+
+
+
+        private void CallbackFunc_FailEndpointCapture()
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                vm.bConnected = false;
+                CallbackFunc_VolPeak(0);
+
+                InitCanvasVis();
+
+
+                string strMessage = this.FindResource("Message.failconnect").ToString();
+                MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
+
+
+                if (MainWindowViewModel.RECSTATE.STATE_STOP != vm.rec_state)
+                {
+                    CommandStop(true);
+                }
+
+            }));
+        }
+
+
+
+
+
+
+        //Send Command
+        private void CommandRec()
+        {
+            // if playing...
+
+
+
+            if (NamespaceManaged.eBASSPLAYERSTATE.STATE_PLAYING == vm.playerstate)
+            {
+                string strMessage = this.FindResource("Message.warningrec_playing").ToString();
+                MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.YesNo, null);
+
+
+                if (MessageDlgResult.No == result)
+                {
+                    return;
+                }
+                else
+                {
+                    Request_PlayStop();
+                }
+            }
+
+
+
+
+            if (false == vm.bConnected)
+            {
+                bool bLoopBack = ((vm.enumRecTarget == NamespaceManaged.REC_TARGET.REC_PCSOUND) ? true : false);
+                string strDevice = (vm.enumRecTarget == NamespaceManaged.REC_TARGET.REC_PCSOUND) ? vm.strTargetPCSound : vm.strTargetMic;
+
+
+
+                if (vm.IsAvailableDevice(vm.enumRecTarget, strDevice))
+                {
+                    NamespaceManaged.sEndpointInfo info = new NamespaceManaged.sEndpointInfo(strDevice, bLoopBack);
+                    gomrec.SetEndpoint(info);
+                }
+                else
+                {
+                    string strMessage = this.FindResource("Message.cannotrec_nodevice").ToString();
+                    MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
+
+                    return;
+                }
+            }
+
+            
+            DoGhostBtnClick();
+
+            if (null != gomrec)
+            {
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.REC, IntPtr.Zero, IntPtr.Zero);
+            }
+        }
+
+        private void CommandPause()
+        {
+            if (null != gomrec)
+            {
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PAUSE, IntPtr.Zero, IntPtr.Zero);
+            }
+        }
+        private void CommandRecPause()
+        {
+            if (null != gomrec)
+            {
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.RECPAUSE, IntPtr.Zero, IntPtr.Zero);
+            }
+        }
+
+        void CommandStop(bool bForce = false)
+        {
+            if (vm.f_rectime < 0.2)
+            {
+                return;
+            }
+
+            if (null != gomrec)
+            {
+                IntPtr ptr = (bForce == true) ? ((IntPtr)1) : IntPtr.Zero;
+
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.STOP, ptr, IntPtr.Zero);
+            }
+        }
+
+
+
+        private void CommandRecStop()
+        {
+            if ((MainWindowViewModel.RECSTATE.STATE_STOP != vm.rec_state) && (vm.f_rectime < 0.2))
+            {
+                return;
+            }
+
+
+
+            if (null != gomrec)
+            {
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.RECSTOP, IntPtr.Zero, IntPtr.Zero);
+            }
+        }
+
+
+
+        private void CommandShift()
+        {
+            if (vm.f_rectime < 0.2)
+            {
+                return;
+            }
+
+
+
+            if (null != gomrec)
+            {
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.SHIFT, IntPtr.Zero, IntPtr.Zero);
+                nShifts++;
+            }
+        }
+
+
+
+
+        private void CommandPlay(string strpath)
+        {
+            if (null != gomrec)
+            {
+                IntPtr ptr = Marshal.StringToHGlobalUni(strpath);
+
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PLAY, ptr, IntPtr.Zero);
+
+                nPlayings++;
+            }
+        }
+
+        private void CommandPlay(string strpath, float fSeekTime)
+        {
+            if (null != gomrec)
+            {
+                IntPtr ptr = Marshal.StringToHGlobalUni(strpath);
+
+                unsafe
+                {
+                    gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PLAY, ptr, (IntPtr)(&fSeekTime));
+                }
+
+                nPlayings++;
+            }
+        }
+
+        private void CommandPlayPause()
+        {
+            if (null != gomrec)
+            {
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PLAYPAUSE, IntPtr.Zero, IntPtr.Zero);
+            }
+        }
+        private void CommandPlayStop()
+        {
+            if (null != gomrec)
+            {
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PLAYSTOP, IntPtr.Zero, IntPtr.Zero);
+            }
+        }
+
+    }
+
+}
