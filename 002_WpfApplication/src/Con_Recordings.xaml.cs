@@ -39,16 +39,16 @@ namespace WpfApplication
         bool bSliderChangedFromNotify = false;
         double fCurrentTime_back = 0.0;
 
-        eBASSPLAYERSTATE _playstate = eBASSPLAYERSTATE.STOP;
+        eBASSPLAYERSTATE _playstate = eBASSPLAYERSTATE.BPSTATE_STOP;
         eBASSPLAYERSTATE playstate { get { return _playstate; } set { _playstate = value; UpdatePlayState(); } }
 
         void UpdatePlayState()
         {
             switch (playstate)
             {
-                case eBASSPLAYERSTATE.STOP: btn_play.Visibility = Visibility.Visible; btn_pause.Visibility = Visibility.Collapsed; break;
-                case eBASSPLAYERSTATE.PLAY: btn_play.Visibility = Visibility.Collapsed; btn_pause.Visibility = Visibility.Visible; break;
-                case eBASSPLAYERSTATE.PAUSE: btn_play.Visibility = Visibility.Visible; btn_pause.Visibility = Visibility.Collapsed; break;
+                case eBASSPLAYERSTATE.BPSTATE_STOP: btn_play.Visibility = Visibility.Visible; btn_pause.Visibility = Visibility.Collapsed; break;
+                case eBASSPLAYERSTATE.BPSTATE_PLAY: btn_play.Visibility = Visibility.Collapsed; btn_pause.Visibility = Visibility.Visible; break;
+                case eBASSPLAYERSTATE.BPSTATE_PAUSE: btn_play.Visibility = Visibility.Visible; btn_pause.Visibility = Visibility.Collapsed; break;
             }
         }
 
@@ -310,7 +310,7 @@ namespace WpfApplication
 
         void Request_Play(object sender, RoutedEventArgs e)
         {
-            if (playstate == eBASSPLAYERSTATE.STOP)
+            if (playstate == eBASSPLAYERSTATE.BPSTATE_STOP)
                 win_main.Request_Play(strPath, (float)SliderPlay.Value);
             else
                 win_main.Request_PlayPause();
@@ -390,7 +390,7 @@ namespace WpfApplication
 
         void Button_OpenFolder(object sender, RoutedEventArgs e)
         {
-            if (File.Exists(strPath) == false)
+            if (System.IO.File.Exists(strPath) == false)
             {
                 MessageDlg.Show(win_main, FindResource("Message.cannotfindfile_refresh").ToString(), "", MessageDlgButton.OK);
                 win_main.RequestRefreshRecordingsList();
@@ -404,7 +404,7 @@ namespace WpfApplication
 
         public void CommandPlayPause()
         {
-            if (playstate == eBASSPLAYERSTATE.STOP)
+            if (playstate == eBASSPLAYERSTATE.BPSTATE_STOP)
                 win_main.Request_Play(strPath, (float)SliderPlay.Value);
             else
                 win_main.Request_PlayPause();

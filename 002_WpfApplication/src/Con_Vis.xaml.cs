@@ -71,7 +71,7 @@ namespace WpfApplication
         unsafe short* _pData = null;
         bool _bInit = true;
 
-        VIS_STYLE _vs = VIS_STYLE.VIS_TEST;
+        VIS_STYLE _vs = VIS_STYLE.VS_DEFAULT;
         public unsafe void DrawVis(short* pData, int nSize, bool bInit = false)
         {
             _pData = pData;
@@ -101,9 +101,9 @@ namespace WpfApplication
             {
                 VIS_STYLE next = (VIS_STYLE)((int)vs + 1);
                 vs = (VIS_STYLE)((int)vs + 1);
-                if (next > VIS_STYLE.VIS_END)
+                if (next > VIS_STYLE.VS_BLOCK)
                 {
-                    vs = VIS_STYLE.VIS_NONE;
+                    vs = VIS_STYLE.VS_BEGIN;
                 }
 
             }
@@ -111,9 +111,9 @@ namespace WpfApplication
             {
                 VIS_STYLE next = (VIS_STYLE)((int)vs - 1);
                 vs = (VIS_STYLE)((int)vs - 1);
-                if (next < VIS_STYLE.VIS_NONE)
+                if (next < VIS_STYLE.VS_BEGIN)
                 {
-                    vs = VIS_STYLE.VIS_RPG;
+                    vs = VIS_STYLE.VS_BLOCK;
                 }
             }
         }

@@ -23,7 +23,7 @@ using System.Security;
 
 namespace WpfApplication
 {
-    public partial class MainWindow : Window, IWin_Draggable, IWin_SchedulerAddDlgNotifier, WebBrowserOnTransparentWindow.IWebBrowserOverlayNotifier
+    public partial class MainWindow : IWin_Draggable, IWin_SchedulerAddDlgNotifier, WebBrowserOnTransparentWindow.IWebBrowserOverlayNotifier
     {
         #region menber var
 
@@ -34,16 +34,7 @@ namespace WpfApplication
         
         bool bOverThreshold_back;
 
-        uint nRecordings;
-        uint nPlayings;
-        uint nGhostRecords;
-        uint nShifts;
 
-        Win_GhostBtn win_ghostBtn;
-        Win_Preference win_Preference;
-        Win_ShutDownDlg win_Shutdown;
-        Win_TargetDevice_Popup win_targetPopup;
-        Win_Timer win_timer;
 
         const double h_min = 170;
         const double w_min = 240;
@@ -54,7 +45,6 @@ namespace WpfApplication
 
         bool bUseLog;
         string strLogPath;
-        bool bNeedLameMP3;
 
         uint MsgMilChannelNotify;
 
@@ -67,7 +57,6 @@ namespace WpfApplication
         AnimationType type_Vis;
         AnimationType type_time;
 
-        double fWidth_sub_back;
 
         enum DIRECTION
         {
@@ -105,8 +94,6 @@ namespace WpfApplication
         EasyHook.LocalHook CreateConnectHook;
         IntPtr m_Lib;
 
-        string AppDataPath;
-        string AppDataTempPath;
 
         bool bRtmpSrvRunning;
         Process pro2;
@@ -219,8 +206,6 @@ namespace WpfApplication
         }
 
         WebBrowserOnTransparentWindow.WebBrowserOverlay wbo;
-        bool bLoaded;
-        bool bMuteSysSound_back;
 
         #endregion
 
@@ -232,7 +217,7 @@ namespace WpfApplication
 
             switch(cbcmd)
             {
-                case NamespaceManaged.CONTROLLER_CALLBACK.VOLPEAK:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_VOLPEAK:
                     unsafe
                     {
                         float* peak = (float*)lParam.ToPointer();
@@ -240,7 +225,7 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.STATECHANGED:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_STATECHANGED:
                     {
                         int new_state = (int)lParam;
                         int nCount = (int)wParam & 0x7FFFFFFF;
@@ -250,7 +235,7 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.RECTIME:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_RECTIME:
                     unsafe
                     {
                         float* time = (float*)lParam.ToPointer();
@@ -258,7 +243,7 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.DATAFILL:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_DATAFILL:
                     unsafe
                     {
                         short* pShortData = (short*)lParam;
@@ -268,7 +253,7 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.PLAYTIME:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_PLAYTIME:
                     unsafe
                     {
                         float* time = (float*)lParam.ToPointer();
@@ -276,21 +261,21 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.PLAYSTAT:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_PLAYSTATECHANGED:
                     {
                         NamespaceManaged.eBASSPLAYERSTATE state = (NamespaceManaged.eBASSPLAYERSTATE)lParam;
                         CallbackFunc_PlayState(state);
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.PLAYERROR:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CMCMD_PLAYERRNOTIFY:
                     {
                         int nError = (int)lParam;
                         CallbackFunc_PlayErrNotify(nError);
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_STATECHANGED:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_RADIOSTATECHANGED:
                     {
                         int nID = (int)lParam;
                         NamespaceManaged.eRadioState state = (NamespaceManaged.eRadioState)wParam;
@@ -299,7 +284,7 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_ERROR:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_RADIOERROR:
                     {
                         int nID = (int)lParam;
                         NamespaceManaged.eRadioError err = (NamespaceManaged.eRadioError)wParam;
@@ -308,14 +293,14 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_ICYINFO:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_RADIOICYNOTIFY:
                     {
                         int nID = (int)lParam;
                         CallbackFunc_RadioIcyNotify(nID);
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_METAINFO:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_RADIOMETA:
                     {
                         int nID = (int)lParam;
                         string str = Marshal.PtrToStringUni(wParam);
@@ -324,7 +309,7 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.RADIO_BUFFERING:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_RADIOBUFFERING:
                     {
                         int nID = (int)lParam;
                         int percent = (int)wParam;
@@ -333,7 +318,7 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.Re_Scheduler:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_SCHEDULERALARM:
                     {
                         int nID = (int)lParam;
                         int type = (int)wParam;//stop or start
@@ -342,13 +327,13 @@ namespace WpfApplication
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.SHUTDOWN:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_SHUTDOWN:
                     {
                         CallbackFunc_ShutDown();
                     }
                     break;
 
-                case NamespaceManaged.CONTROLLER_CALLBACK.FAILCAPTURE:
+                case NamespaceManaged.CONTROLLER_CALLBACK.CBCMD_FAILENDPOINT:
                     {
                         CallbackFunc_FailEndpointCapture();
                     }
@@ -408,7 +393,7 @@ namespace WpfApplication
                     }
                 }
 
-                if (NamespaceManaged.eBASSPLAYERSTATE.STATE_PLAYING == vm.playerstate)
+                if (NamespaceManaged.eBASSPLAYERSTATE.BPSTATE_PLAY == vm.playerstate)
                 {
                     bOverThreshold_back = false;
                 }
@@ -529,7 +514,7 @@ namespace WpfApplication
 
                 stTask.nID = 0; //append(top) add
                 stTask.nCount = nCount;
-                stTask.target = vm.enumRecTarget == NamespaceManaged.REC_TARGET.REC_PCSOUND ? TaskTarget.PCSOUND : TaskTarget.MICROPHONE;
+                stTask.target = vm.enumRecTarget == NamespaceManaged.REC_TARGET.RT_PCSOUND ? TaskTarget.TT_PCSPEAKER : TaskTarget.TT_MIC;
 
                 info = gomrec.GetRecInfo_Ing();
 
@@ -570,7 +555,7 @@ namespace WpfApplication
 
             bool bFromScheduler = false;
 
-            if (NamespaceManaged.eRecCaller.CALLER_FROMSCHEDULER == info_rec.caller)
+            if (NamespaceManaged.eRecCaller.RC_SCHEDULER == info_rec.caller)
             {
                 bFromScheduler = true;
 
@@ -646,7 +631,7 @@ namespace WpfApplication
         {
             vm.playerstate = state;
 
-            if (NamespaceManaged.eBASSPLAYERSTATE.STATE_STOP == vm.playerstate)
+            if (NamespaceManaged.eBASSPLAYERSTATE.BPSTATE_STOP == vm.playerstate)
             {
                 CallbackFunc_PlayTime(0);
             }
@@ -688,7 +673,7 @@ namespace WpfApplication
 
                 switch (state)
                 {
-                    case NamespaceManaged.eRadioState.STOP:
+                    case NamespaceManaged.eRadioState.RS_STOP:
                         {
                             LabelRadioState.Content = "stop";
 
@@ -698,13 +683,13 @@ namespace WpfApplication
                         }
                         break;
 
-                    case NamespaceManaged.eRadioState.PLAY:
+                    case NamespaceManaged.eRadioState.RS_PLAY:
                         {
                             LabelRadioState.Content = "play";
                         }
                         break;
 
-                    case NamespaceManaged.eRadioState.PAUSE:
+                    case NamespaceManaged.eRadioState.RS_PAUSE:
                         {
                             LabelRadioState.Content = "pause";
                         }
@@ -720,12 +705,12 @@ namespace WpfApplication
             {
                 switch (err)
                 {
-                    case NamespaceManaged.eRadioError.OPEN_FILE:
+                    case NamespaceManaged.eRadioError.RE_FILEOPEN:
                         string strMessage = this.FindResource("Message.alert_radio_error_openfile").ToString();
                         MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
                         break;
 
-                    case NamespaceManaged.eRadioError.OPEN_URL:
+                    case NamespaceManaged.eRadioError.RE_STREAMMINGOPEN:
                         string strMessage2 = this.FindResource("Message.alert_radio_error_openfile").ToString();
                         MessageDlgResult result2 = MessageDlg.Show(this, strMessage2, "", MessageDlgButton.OK, null);
                         break;
@@ -811,11 +796,11 @@ namespace WpfApplication
                                 con.bScheduleIsNow = true;
 
                                 // rec target setting
-                                if (info.nTarget == NamespaceManaged.eSchedulerTarget.PC) //PC_Sound
+                                if (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_PC) //PC_Sound
                                 {
-                                    vm.enumRecTarget = NamespaceManaged.REC_TARGET.REC_PCSOUND;
+                                    vm.enumRecTarget = NamespaceManaged.REC_TARGET.RT_PCSOUND;
                                 }
-                                else if (info.nTarget == NamespaceManaged.eSchedulerTarget.STREAM)//iCast
+                                else if (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_STREAMMINGADDRESS)//iCast
                                 {
                                     if (NetworkInterface.GetIsNetworkAvailable()) //Stream available when only with network connnecting. 
                                     {
@@ -827,7 +812,7 @@ namespace WpfApplication
                                         con.bScheduleIsNow = false;
                                     }
                                 }
-                                else if (info.nTarget == NamespaceManaged.eSchedulerTarget.RADIKO)//Radiko
+                                else if (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_RADIOBROADCAST)//Radiko
                                 {
                                     if (NetworkInterface.GetIsNetworkAvailable()) //Stream available when only with network connnecting. 
                                     {
@@ -846,16 +831,16 @@ namespace WpfApplication
                         case 2:
                         case 3:  //3 is forced by calling stoplast
                             {
-                                if (info.nTarget == NamespaceManaged.eSchedulerTarget.PC) //PC_Sound
+                                if (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_PC) //PC_Sound
                                 {
                                 }
-                                else if ((info.nTarget == NamespaceManaged.eSchedulerTarget.STREAM)
-                                    || (info.nTarget == NamespaceManaged.eSchedulerTarget.RADIKO))//iCast
+                                else if ((info.nTarget == NamespaceManaged.eSchedulerTarget.ST_STREAMMINGADDRESS)
+                                    || (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_RADIOBROADCAST))//iCast
                                 {
                                     CompleteTaskList(info.nID, 0);
 
 
-                                    if (info.nTarget == NamespaceManaged.eSchedulerTarget.RADIKO)
+                                    if (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_RADIOBROADCAST)
                                     {
                                         FinishRadikoRecord(info);
                                     }
@@ -991,7 +976,7 @@ namespace WpfApplication
 
 
 
-            if (NamespaceManaged.eBASSPLAYERSTATE.STATE_PLAYING == vm.playerstate)
+            if (NamespaceManaged.eBASSPLAYERSTATE.BPSTATE_PLAY == vm.playerstate)
             {
                 string strMessage = this.FindResource("Message.warningrec_playing").ToString();
                 MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.YesNo, null);
@@ -1012,8 +997,8 @@ namespace WpfApplication
 
             if (false == vm.bConnected)
             {
-                bool bLoopBack = ((vm.enumRecTarget == NamespaceManaged.REC_TARGET.REC_PCSOUND) ? true : false);
-                string strDevice = (vm.enumRecTarget == NamespaceManaged.REC_TARGET.REC_PCSOUND) ? vm.strTargetPCSound : vm.strTargetMic;
+                bool bLoopBack = ((vm.enumRecTarget == NamespaceManaged.REC_TARGET.RT_PCSOUND) ? true : false);
+                string strDevice = (vm.enumRecTarget == NamespaceManaged.REC_TARGET.RT_PCSOUND) ? vm.strTargetPCSound : vm.strTargetMic;
 
 
 
@@ -1036,7 +1021,7 @@ namespace WpfApplication
 
             if (null != gomrec)
             {
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.REC, IntPtr.Zero, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_REC, IntPtr.Zero, IntPtr.Zero);
             }
         }
 
@@ -1044,14 +1029,14 @@ namespace WpfApplication
         {
             if (null != gomrec)
             {
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PAUSE, IntPtr.Zero, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_PAUSE, IntPtr.Zero, IntPtr.Zero);
             }
         }
         private void CommandRecPause()
         {
             if (null != gomrec)
             {
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.RECPAUSE, IntPtr.Zero, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_RECPAUSE, IntPtr.Zero, IntPtr.Zero);
             }
         }
 
@@ -1066,7 +1051,7 @@ namespace WpfApplication
             {
                 IntPtr ptr = (bForce == true) ? ((IntPtr)1) : IntPtr.Zero;
 
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.STOP, ptr, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_STOP, ptr, IntPtr.Zero);
             }
         }
 
@@ -1083,7 +1068,7 @@ namespace WpfApplication
 
             if (null != gomrec)
             {
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.RECSTOP, IntPtr.Zero, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_RECSTOP, IntPtr.Zero, IntPtr.Zero);
             }
         }
 
@@ -1100,7 +1085,7 @@ namespace WpfApplication
 
             if (null != gomrec)
             {
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.SHIFT, IntPtr.Zero, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_SHIFT, IntPtr.Zero, IntPtr.Zero);
                 nShifts++;
             }
         }
@@ -1114,7 +1099,7 @@ namespace WpfApplication
             {
                 IntPtr ptr = Marshal.StringToHGlobalUni(strpath);
 
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PLAY, ptr, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_PLAY, ptr, IntPtr.Zero);
 
                 nPlayings++;
             }
@@ -1128,7 +1113,7 @@ namespace WpfApplication
 
                 unsafe
                 {
-                    gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PLAY, ptr, (IntPtr)(&fSeekTime));
+                    gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_PLAY, ptr, (IntPtr)(&fSeekTime));
                 }
 
                 nPlayings++;
@@ -1139,14 +1124,14 @@ namespace WpfApplication
         {
             if (null != gomrec)
             {
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PLAYPAUSE, IntPtr.Zero, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_PLAYPAUSE, IntPtr.Zero, IntPtr.Zero);
             }
         }
         private void CommandPlayStop()
         {
             if (null != gomrec)
             {
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.PLAYSTOP, IntPtr.Zero, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_PLAYSTOP, IntPtr.Zero, IntPtr.Zero);
             }
         }
 

@@ -25,7 +25,7 @@ namespace WpfApplication
     /// <summary>
     /// MainWindow.xaml에 대한 상호 작용 논리
     /// </summary>
-    public partial class MainWindow : Window, IWin_Draggable, IWin_SchedulerAddDlgNotifier, IWebBrowserOverlayNotifier
+    public partial class MainWindow : IWin_Draggable, IWin_SchedulerAddDlgNotifier, IWebBrowserOverlayNotifier
     {
 		static CLordaZa gomrec;
         static MainWindowViewModel vm;
@@ -50,7 +50,7 @@ namespace WpfApplication
         {
             if (gomrec != null)
             {
-                gomrec.SendCommand(CONTROLLER_COMMAND.CONTROLLER_COMMAND_RADIO_SEEK, (IntPtr)(&fSeekTime), IntPtr.Zero);
+                gomrec.SendCommand(CONTROLLER_COMMAND.CMD_PLAYSEEK, (IntPtr)(&fSeekTime), IntPtr.Zero);
             }
         }
         private void CommandRadioPlay(string str, int n)
@@ -58,21 +58,21 @@ namespace WpfApplication
             if (gomrec != null)
             {
                 IntPtr psz = Marshal.StringToHGlobalUni(str);
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CONTROLLER_COMMAND_RADIO_PLAY, psz, (IntPtr)n);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_RADIO_PLAY, psz, (IntPtr)n);
             }
         }
         private void CommandRadioPause()
         {
             if (gomrec != null)
             {
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CONTROLLER_COMMAND_RADIO_PAUSE, IntPtr.Zero, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_RADIO_PAUSE, IntPtr.Zero, IntPtr.Zero);
             }
         }
         private void CommandRadioStop()
         {
             if (gomrec != null)
             {
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CONTROLLER_COMMAND_RADIO_STOP, IntPtr.Zero, IntPtr.Zero);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_RADIO_STOP, IntPtr.Zero, IntPtr.Zero);
             }
         }
         #endregion
@@ -204,7 +204,7 @@ namespace WpfApplication
         List<Con_Recordings> DeletingList = new List<Con_Recordings>();
 
         Stack<sTimerinfo> stack_radiko = new Stack<sTimerinfo>();
-        private RECTIMERTYPE rectmrType = RECTIMERTYPE.RECTIMER_DEFAULT;
+        private RECTIMERTYPE rectmrType = RECTIMERTYPE.RECTIMERTYPE_RECSTOP;
 
         private Dictionary<int, Process> processmap_srv;
         private Dictionary<int, Process> processmap_dump;
@@ -298,33 +298,33 @@ namespace WpfApplication
             // init encoder state
             eMYENCODER enc_eng = vm.enc.codec;
             int quality_index = vm.enc.nQualityIndex;
-            if (enc_eng < eMYENCODER.MYENCODER_OGG || eMYENCODER.MYENCODER_MP3 < enc_eng)
+            if (enc_eng < eMYENCODER.ENCODER_BEGIN || eMYENCODER.ENCODER_FINISH < enc_eng)
             {
-                enc_eng = eMYENCODER.MYENCODER_WMAVBR;
+                enc_eng = eMYENCODER.ENCODER_MP3;
             }
 
-            if (enc_eng == eMYENCODER.MYENCODER_OGG)
+            if (enc_eng == eMYENCODER.ENCODER_WAV)
             {
                 if (quality_index < 0 || 7 < quality_index)
                 {
                     quality_index = 6;
                 }
             }
-            else if (enc_eng == eMYENCODER.MYENCODER_WMAVBR)
+            else if (enc_eng == eMYENCODER.ENCODER_MP3)
             {
                 if (quality_index < 0 || 13 < quality_index)
                 {
                     quality_index = 9;
                 }
             }
-            else if (enc_eng == eMYENCODER.MYENCODER_AAC)
+            else if (enc_eng == eMYENCODER.ENCODER_AAC)
             {
                 if (quality_index < 0 || 7 < quality_index)
                 {
                     quality_index = 3;
                 }
             }
-            else if (enc_eng == eMYENCODER.MYENCODER_MP3)
+            else if (enc_eng == eMYENCODER.ENCODER_WMA)
             {
                 if (quality_index < 0 || 10 < quality_index)
                 {
@@ -338,25 +338,25 @@ namespace WpfApplication
                 enc.nQualityIndex = quality_index;
                 vm.enc = enc;
             }
-            quality_index = gomrec.GetEncoderQuality((int)eMYENCODER.MYENCODER_OGG);
+            quality_index = gomrec.GetEncoderQuality((int)eMYENCODER.ENCODER_WAV);
             if (quality_index < 0 || 7 < quality_index)
             {
-                gomrec.SetEncoderQuality((int)eMYENCODER.MYENCODER_OGG, 6);
+                gomrec.SetEncoderQuality((int)eMYENCODER.ENCODER_WAV, 6);
             }
-            quality_index = gomrec.GetEncoderQuality((int)eMYENCODER.MYENCODER_WMAVBR);
+            quality_index = gomrec.GetEncoderQuality((int)eMYENCODER.ENCODER_MP3);
             if (quality_index < 0 || 13 < quality_index)
             {
-                gomrec.SetEncoderQuality((int)eMYENCODER.MYENCODER_WMAVBR, 9);
+                gomrec.SetEncoderQuality((int)eMYENCODER.ENCODER_MP3, 9);
             }
-            quality_index = gomrec.GetEncoderQuality((int)eMYENCODER.MYENCODER_AAC);
+            quality_index = gomrec.GetEncoderQuality((int)eMYENCODER.ENCODER_AAC);
             if (quality_index < 0 || 7 < quality_index)
             {
-                gomrec.SetEncoderQuality((int)eMYENCODER.MYENCODER_AAC, 3);
+                gomrec.SetEncoderQuality((int)eMYENCODER.ENCODER_AAC, 3);
             }
-            quality_index = gomrec.GetEncoderQuality((int)eMYENCODER.MYENCODER_MP3);
+            quality_index = gomrec.GetEncoderQuality((int)eMYENCODER.ENCODER_WMA);
             if (quality_index < 0 || 10 < quality_index)
             {
-                gomrec.SetEncoderQuality((int)eMYENCODER.MYENCODER_MP3, 4);
+                gomrec.SetEncoderQuality((int)eMYENCODER.ENCODER_WMA, 4);
             }
 
             if (vm.arrStrFilenaming.Length <= 0)
@@ -387,9 +387,9 @@ namespace WpfApplication
                 }
             }
 
-            if (vm.vis_style < VIS_STYLE.VIS_OFF || VIS_STYLE.VIS_END <= vm.vis_style)
+            if (vm.vis_style < VIS_STYLE.VS_BEGIN || VIS_STYLE.VS_END <= vm.vis_style)
             {
-                vm.vis_style = VIS_STYLE.VIS_ACTIVE;
+                vm.vis_style = VIS_STYLE.VS_DEFAULT;
             }
         }
 
@@ -415,10 +415,10 @@ namespace WpfApplication
                 
                 ListviewScheduleList.Items.Add(item);
             }
-            int mute = (int)gomrec.SendCommand2(CONTROLLER_COMMAND.CONTROLLER_COMMAND_IS_MUTE, IntPtr.Zero, IntPtr.Zero);
+            int mute = (int)gomrec.SendCommand2(CONTROLLER_COMMAND.CMD_GET_SYSSOUNDOFF, IntPtr.Zero, IntPtr.Zero);
             bMuteSysSound_back = (mute == 1) ? true : false;
             mute = vm.bMuteSysSound ? 1 : 0;
-            gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CONTROLLER_COMMAND_MUTE, (IntPtr)mute, IntPtr.Zero);
+            gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_SET_SYSSOUNDOFF, (IntPtr)mute, IntPtr.Zero);
             Topmost = vm.bAlwaysOnTop;
             _EndpointRefresh();
 
@@ -443,8 +443,8 @@ namespace WpfApplication
         void _EndpointRefresh()
         {
             bool bExistPC, bExistMic;
-            bExistPC = vm.FindDevice( NamespaceManaged.REC_TARGET.REC_TARGET_PC );
-            bExistMic = vm.FindDevice( NamespaceManaged.REC_TARGET.REC_TARGET_MIC );
+            bExistPC = vm.FindDevice( NamespaceManaged.REC_TARGET.RT_PCSOUND );
+            bExistMic = vm.FindDevice( NamespaceManaged.REC_TARGET.RT_MIC );
 
             comboitem_pcsound.IsEnabled = bExistPC;
 			comboitem_mic.IsEnabled = bExistMic;
@@ -453,13 +453,13 @@ namespace WpfApplication
 			
             switch (vm.enumRecTarget)
             { 
-                case REC_TARGET.REC_TARGET_PC:
+                case REC_TARGET.RT_PCSOUND:
                     if (bExistPC)
                         combo_device_target.SelectedItem = comboitem_pcsound;
                     else
                         bCheck = true;
                     break;
-                case REC_TARGET.REC_TARGET_MIC:
+                case REC_TARGET.RT_MIC:
                     if (bExistMic)
                         combo_device_target.SelectedItem = comboitem_mic;
                     else
@@ -825,7 +825,7 @@ namespace WpfApplication
 			gomrec.SaveOption();
 			
 			int bmute = bMuteSysSound_back ? 1 : 0;
-			gomrec.SendCommand( CONTROLLER_COMMAND.CONTROLLER_COMMAND_MUTE, (IntPtr)bmute, IntPtr.Zero );
+			gomrec.SendCommand( CONTROLLER_COMMAND.CMD_SET_SYSSOUNDOFF, (IntPtr)bmute, IntPtr.Zero );
 
 			string strWH = ActualWidth + "_" + ActualHeight;
 			sTriggerInfo info = new sTriggerInfo();

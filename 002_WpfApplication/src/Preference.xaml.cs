@@ -114,7 +114,7 @@ namespace WpfApplication
             this._RefreshFilenameCombo();
 
             int nOpt = vm.bMuteSysSound ? 1 : 0;
-            gomrec.SendCommand(CONTROLLER_COMMAND.SET_RECORD_SETTING, (IntPtr)nOpt, IntPtr.Zero);
+            gomrec.SendCommand(CONTROLLER_COMMAND.CMD_SET_SYSSOUNDOFF, (IntPtr)nOpt, IntPtr.Zero);
             this.Topmost = win_main.Topmost;
             this.BtnGhostUsage.Visibility = System.Windows.Visibility.Visible;
             this.area_HideInfoArea.Visibility = System.Windows.Visibility.Collapsed;
@@ -128,7 +128,7 @@ namespace WpfApplication
         private void LabelCodec_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             string strSelected = (sender as ComboBox).SelectedItem as string;
-            if (strSelected.CompareTo("mp3") == 0 && vm.osver == eOSVER.WINDOWS_7 && !vm.CheckLame())
+            if (strSelected.CompareTo("mp3") == 0 && vm.osver == eOSVER.OSVERSION_7 && !vm.CheckLame())
             {
                 eMYENCODER enum_cur_enc = gomrec.GetCurrentEncoder();
                 ComboCodec.SelectedIndex = (int)enum_cur_enc;
@@ -434,23 +434,23 @@ namespace WpfApplication
                 switch (vm.enumRecTarget)
                 {
                     default: return;
-                    case REC_TARGET.RENDER:
+                    case REC_TARGET.RT_PCSOUND:
                         combo_device_target.SelectedItem = comboitem_pcsound;
                         break;
-                    case REC_TARGET.CAPTURE:
+                    case REC_TARGET.RT_MIC:
                         combo_device_target.SelectedItem = comboitem_mic;
                         break;
                 }
                 return;
             }
 
-            bool rendered_type = vm.FindDevice(REC_TARGET.RENDER);
-            bool captured_type = vm.FindDevice(REC_TARGET.CAPTURE);
+            bool rendered_type = vm.FindDevice(REC_TARGET.RT_PCSOUND);
+            bool captured_type = vm.FindDevice(REC_TARGET.RT_MIC);
 
             bool bAutoSelect = false;
             switch (vm.enumRecTarget)
             {
-                case REC_TARGET.RENDER:
+                case REC_TARGET.RT_PCSOUND:
                     if (rendered_type)
                     {
                         combo_device_target.SelectedItem = comboitem_pcsound;
@@ -460,7 +460,7 @@ namespace WpfApplication
                         bAutoSelect = true;
                     }
                     break;
-                case REC_TARGET.CAPTURE:
+                case REC_TARGET.RT_MIC:
                     if (captured_type)
                     {
                         combo_device_target.SelectedItem = comboitem_mic;
@@ -477,12 +477,12 @@ namespace WpfApplication
                 if (rendered_type)
                 {
                     combo_device_target.SelectedItem = comboitem_pcsound;
-                    vm.enumRecTarget = REC_TARGET.RENDER;
+                    vm.enumRecTarget = REC_TARGET.RT_PCSOUND;
                 }
                 else if (captured_type)
                 {
                     combo_device_target.SelectedItem = comboitem_mic;
-                    vm.enumRecTarget = REC_TARGET.CAPTURE;
+                    vm.enumRecTarget = REC_TARGET.RT_MIC;
                 }
                 else
                 {
@@ -793,8 +793,8 @@ namespace WpfApplication
             ComboBoxItem combo_seltarget = this.combo_device_target.SelectedItem as ComboBoxItem;
             if (null != combo_seltarget)
             {
-                bool rendered_type = vm.FindDevice(REC_TARGET.RENDER);
-                bool captured_type = vm.FindDevice(REC_TARGET.CAPTURE);
+                bool rendered_type = vm.FindDevice(REC_TARGET.RT_PCSOUND);
+                bool captured_type = vm.FindDevice(REC_TARGET.RT_MIC);
 
                 ComboBoxItem combo_selitem_speaker = null;
                 switch (combo_seltarget.Tag.ToString())
@@ -802,7 +802,7 @@ namespace WpfApplication
                     case "render":
                         if (null != combo_device_render)
                         {
-                            vm.enumRecTarget = REC_TARGET.RENDER;
+                            vm.enumRecTarget = REC_TARGET.RT_PCSOUND;
                             if (null != win_main.combo_device_target)
                             {
                                 win_main.combo_device_target.SelectedItem = win_main.comboitem_pcsound;
@@ -814,8 +814,8 @@ namespace WpfApplication
                     case "capture":
                         if (null != combo_device_capture)
                         {
-                            vm.enumRecTarget = REC_TARGET.CAPTURE;
-                            if (REC_TARGET.CAPTURE == vm.enumRecTarget)
+                            vm.enumRecTarget = REC_TARGET.RT_MIC;
+                            if (REC_TARGET.RT_MIC == vm.enumRecTarget)
                             {
                                 combo_selitem_speaker = this.combo_device_capture.SelectedItem as ComboBoxItem;
                                 if (null != combo_selitem_speaker)
@@ -1165,7 +1165,7 @@ namespace WpfApplication
                 NamespaceManaged.SerialNumberData sd = new NamespaceManaged.SerialNumberData();
                 if (true == vm.GetSerialNumberData(ref sd))
                 {
-                    if (SerialStateFlags.SERIAL_OK == sflags)
+                    if (SerialStateFlags.SERIAL_STATE_FLAG_OK == sflags)
                     {
                         string strMsg2 = string.Empty;
                         strMsg2 += (string)this.FindResource("Message.authentication_success");

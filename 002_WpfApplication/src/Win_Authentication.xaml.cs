@@ -250,7 +250,7 @@ namespace WpfApplication
         {
             string activationCode = string.Empty;
             ActivationFlags retvalue = vm.ActivateLicense(strCode, ref activationCode);
-            if (retvalue != ActivationFlags.LICENSE_OK)
+            if (retvalue != ActivationFlags.LA_OK)
             {
                 System.Windows.Window win = this;
                 string ment = vm.GetActivationMessageString(retvalue);
@@ -269,7 +269,7 @@ namespace WpfApplication
                 }
                 else
                 {
-                    if (yyy == SerialStateFlags.SERIALSTATE_SUCCESS)
+                    if (yyy == SerialStateFlags.SERIAL_STATE_FLAG_OK)
                     {
                         System.Windows.Window win = this;
                         System.Text.StringBuilder ment = new System.Text.StringBuilder();
@@ -306,7 +306,7 @@ namespace WpfApplication
                 {
                     string activationCode = string.Empty;
                     ActivationFlags retvalue = vm.ActivateLicense(trialcode, ref activationCode);
-                    if (retvalue != ActivationFlags.LICENSE_OK)
+                    if (retvalue != ActivationFlags.LA_OK)
                     {
                         System.Windows.Window win = this;
                         string ment = vm.GetActivationMessageString(retvalue);
@@ -325,7 +325,7 @@ namespace WpfApplication
                         }
                         else
                         {
-                            if (yyy == SerialStateFlags.SERIALSTATE_SUCCESS)
+                            if (yyy == SerialStateFlags.SERIAL_STATE_FLAG_OK)
                             {
                                 System.Windows.Window win = this;
                                 System.Text.StringBuilder ment = new System.Text.StringBuilder();

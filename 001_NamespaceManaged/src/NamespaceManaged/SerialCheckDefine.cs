@@ -26,4 +26,11 @@ namespace NamespaceManaged
     { 
         CWS_NOTHING = 0, CWS_EXITPROGRAM,CWS_SLEEPPC,CWS_SHUTDOWN,
     };
+
+    public enum ActivationFlags
+    {
+        LA_OK = 0,
+        LA_FAIL = 1,
+        LA_INVALID_CODE = 2,
+    };
 }

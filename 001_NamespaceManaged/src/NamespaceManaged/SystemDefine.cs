@@ -20,4 +20,15 @@ namespace NamespaceManaged
         OSVERSION_10OROVER,
         OSVERSION_UNKNOWN,
     };
+    //////////////////////////////////////////////////////////////////////////////////
+    //RECORDING STATE (CBCMD_STATECHANGED lParam)
+    public enum eREC_STATE
+    {
+        STATE_STOP = 0,
+        STATE_BEGINREC = 1,
+        STATE_REC = 2,
+        STATE_PAUSE = 3,
+        STATE_FINISHREC = 4,
+        STATE_MUTE = 5,
+    };
 }
