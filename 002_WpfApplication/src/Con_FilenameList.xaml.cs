@@ -33,7 +33,7 @@ namespace WpfApplication
             ClickTimer.Interval = 200;
             ClickTimer.Elapsed += new System.Timers.ElapsedEventHandler(ClickTimer_Elapsed);
             InitText = Text_back = str;
-            txtbox.Text = InitText;
+            MyText = InitText;
             txtbox.MaxLength = Math.Min(140, nMaxLength);
             this.IsEnabledChanged += delegate
             {

@@ -123,6 +123,23 @@ namespace WpfApplication
             _DrawVis();
 
         }
+        unsafe void _DrawVis(bool bSizeChanged = false)
+        {
+            // No data has come yet: draw the empty state.
+            bool bInit = _bInit || (_pData == null);
+            if (vs != VIS_STYLE.VS_NONE)
+                vis_none.Visibility = Visibility.Collapsed;
+            switch (vs)
+            {
+                case VIS_STYLE.VS_WAVEFORM: DrawVis_Waveform(_pData, _nSize, bInit); break;
+                case VIS_STYLE.VS_NEW2: DrawVis_New2(_pData, _nSize, bInit, bSizeChanged); break;
+                case VIS_STYLE.VS_NEW3: DrawVis_New3(_pData, _nSize, bInit, bSizeChanged); break;
+                case VIS_STYLE.VS_NEW4: DrawVis_New4(_pData, _nSize, bInit, bSizeChanged); break;
+                case VIS_STYLE.VS_BLOCK: DrawVis_Block(_pData, _nSize, bInit); break;
+                case VIS_STYLE.VS_NONE: DrawVis_None(bInit); break;
+            }
+            _bInit = false;
+        }
         unsafe void DrawVis_Waveform(short* pData, int nSize, bool bInit)
         {
             // 색

@@ -475,6 +475,9 @@ namespace WpfApplication
 
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
+                    ListViewItem lv = FindSchedulerItem(nID);
+                    if (null != lv)
+                        ((Con_SchedulerList)lv.Content).bScheduleIsNow = false;
                 }));
             }
 
@@ -747,6 +750,15 @@ namespace WpfApplication
                             {
                                 if (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_PC) //PC_Sound
                                 {
+                                    if ((!info.bMon) && (!info.bTue) && (!info.bWed) && (!info.bThu) && (!info.bFri) && (!info.bSat) && (!info.bSun))
+                                    {
+                                        RequestSchedulerItemSwitch(nID, false, false);
+                                    }
+                                    else
+                                    {
+                                        vm.EditSchedulerElement(info);
+                                        con.SetElement(vm.GetSchedulerElement(nID));
+                                    }
                                 }
                                 else if ((info.nTarget == NamespaceManaged.eSchedulerTarget.ST_STREAMMINGADDRESS)
                                     || (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_RADIOBROADCAST))//iCast

@@ -96,8 +96,8 @@ namespace WpfApplication
             this.Hide();
             Process curProcess = Process.GetCurrentProcess();
             hWnd = new WindowInteropHelper(Window.GetWindow(this)).Handle;
-			ListviewPlayList.Items.CollectionChanged += ListViewPlaylist_CollectionChanged;
-            ListviewScheduleList.Items.CollectionChanged += ListViewSchedulelist_CollectionChanged;
+			((System.Collections.Specialized.INotifyCollectionChanged)ListviewPlayList.Items).CollectionChanged += ListViewPlaylist_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)ListviewScheduleList.Items).CollectionChanged += ListViewSchedulelist_CollectionChanged;
 
             col_splitter.MinWidth = col_splitter.MaxWidth = vm.fWidth_splitter;
             col_sub.MinWidth = vm.fMinWidth_sub;
@@ -760,6 +760,7 @@ namespace WpfApplication
         protected override void OnClosed(EventArgs e)
         {
 			WriteLog("[OnClosed] - Begin");
+			UnRegistCallback();
 			if( win_ghostBtn != null )
 				win_ghostBtn.Close();
 
@@ -788,7 +789,7 @@ namespace WpfApplication
             if (bLoaded)
 				SaveOptions();
 
-            NotifyIcon.Dispose();
+            NotifyIcon?.Dispose();
 
 			if( vm != null && !vm.bUpdateFlag )
                 RunPopup();

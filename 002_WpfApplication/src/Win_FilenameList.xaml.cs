@@ -194,6 +194,11 @@ namespace WpfApplication
             MyClose();
         }
 
+        private void Button_Reset(object sender, RoutedEventArgs e)
+        {
+            ResetFileNameRule();
+        }
+
         private void Button_Add(object sender, RoutedEventArgs e)
         {           
             string newname = txtNewName.Text;

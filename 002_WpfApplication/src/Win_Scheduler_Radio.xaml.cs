@@ -34,8 +34,8 @@ namespace WpfApplication
 
         private void InitSetting()
         {
-            
-
+            timeCalendar = DateTime.Today;
+            DaySetting(timeCalendar.Year, timeCalendar.Month, timeCalendar.Day);
         }
 
         Panel pan_selected;
@@ -346,14 +346,22 @@ namespace WpfApplication
 
         private void Label_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
+            calendar.Visibility = Visibility.Visible;
         }
 
         private void calendar_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
+            calendar.Visibility = Visibility.Collapsed;
         }
 
         private void calendar_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (calendar.SelectedDate != null)
+            {
+                timeCalendar = calendar.SelectedDate.Value;
+                DaySetting(timeCalendar.Year, timeCalendar.Month, timeCalendar.Day);
+            }
+            calendar.Visibility = Visibility.Collapsed;
         }
     }
 }

@@ -127,7 +127,7 @@ namespace WpfApplication
             {
                 if (myProcess.Start())
                 {
-                    if (myProcess.WaitForInputIdle(10 * 1000)) // 프로세스가 실행 준비할때까지, 10초 기다림.
+                    if (myProcess.WaitForExit(10 * 1000)) // 런처가 끝날때까지, 10초 기다림.
                     {
                         try
                         {
@@ -142,7 +142,7 @@ namespace WpfApplication
                     }
                     else
                     {
-                        // prog can't input idle, timeout
+                        // prog did not exit, timeout
                         state = UPDATE_STATE.US_ERR;
                     }
                 }
@@ -269,10 +269,10 @@ namespace WpfApplication
                                        lang, agentname, progname);
 
             var orgdatapath = AppDomain.CurrentDomain.BaseDirectory + "GrLauncher.exe";
-            var copydatapath = appdatafolder + @"\GRETECH\LordaZa\GrLauncher.exe";
+            var copydatapath = datafolder + "GrLauncher.exe";
 
             var orginipath = AppDomain.CurrentDomain.BaseDirectory + "GrLauncher.ini";
-            var copyinipath = appdatafolder + @"\GRETECH\LordaZa\GrLauncher.ini";
+            var copyinipath = datafolder + "GrLauncher.ini";
 
             try
             {
@@ -302,7 +302,7 @@ namespace WpfApplication
                 {
                     Application.Current.Shutdown();
 
-                    if (myProcess.WaitForInputIdle(10 * 1000)) // 프로세스가 실행 준비할때까지, 10초 기다림.
+                    if (myProcess.WaitForExit(10 * 1000)) // 런처가 끝날때까지, 10초 기다림.
                     {
                         try
                         {
@@ -319,7 +319,7 @@ namespace WpfApplication
                     }
                     else
                     {
-                        // prog can't input idle, timeout
+                        // prog did not exit, timeout
 
                         state = UPDATE_STATE.US_ERR;
 
