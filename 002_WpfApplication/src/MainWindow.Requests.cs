@@ -264,6 +264,13 @@ namespace WpfApplication
 
             txt_count_list_sel.Text = string.Format(this.FindResource("Main.selected").ToString(), nSel);
             list_controls.Visibility = (1 < nSel) ? Visibility.Visible : Visibility.Collapsed;
+
+            Con_Recordings sel = (ListviewPlayList.SelectedItem as ListViewItem)?.Content as Con_Recordings;
+            if (null != sel)
+            {
+                SliderPlay.Maximum = sel.GetTotalTime();
+                LabelPlayTotalTime.Content = string.Format("{0:00}:{1:00}", (int)sel.GetTotalTime() / 60, (int)sel.GetTotalTime() % 60);
+            }
         }
 
         #endregion
