@@ -145,6 +145,8 @@ namespace WpfApplication
         public void Request_PlaylistItemRename(Con_Recordings item)
         {
             string strPath = item.GetPath();
+            if (item.GetTargetItem().IsSelected)
+                Request_PlayStop(); //before the dialog: the engine closes the file meanwhile
             Win_RenameDlg dlg = new Win_RenameDlg(Path.GetFileNameWithoutExtension(strPath), 240 - vm.strSaveFolder.Length - 5);
             if (true != dlg.MyShowDialog(this) || string.IsNullOrEmpty(dlg.str))
                 return;
@@ -155,9 +157,6 @@ namespace WpfApplication
                 MessageDlg.Show(this, this.FindResource("Message.warningrename_exist").ToString(), "", MessageDlgButton.OK);
                 return;
             }
-
-            if (item.GetTargetItem().IsSelected)
-                Request_PlayStop();
 
             try
             {
@@ -338,6 +337,14 @@ namespace WpfApplication
             item.Style = (Style)this.Resources["SimpleListBoxItem"];
 
             ListviewScheduleList.Items.Add(item);
+        }
+
+        //shows each row's delete button
+        private void OnClickBtnEditSchedule(object sender, RoutedEventArgs e)
+        {
+            bEditmode = !bEditmode;
+            foreach (ListViewItem lv in ListviewScheduleList.Items)
+                ((Con_SchedulerList)lv.Content).SetEditMode(bEditmode);
         }
 
         ListViewItem FindSchedulerItem(int nID)
@@ -537,7 +544,7 @@ namespace WpfApplication
 
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    AddToRecListView(bOk ? strDst : strSrc, false);
+                    AddToRecListView(bOk ? strDst : MoveRecFile(strSrc, strDst, false), false); //not encoded: moved as it is
                     DoCommandWhenStop((eCommandWhenStop)nCommand);
                 }));
             });

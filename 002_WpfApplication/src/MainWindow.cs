@@ -789,6 +789,7 @@ namespace WpfApplication
                                     string strCodec = gomrec.GetEncoderCodec(nCodec);
 
                                     bool bNumbering = vm.HasNumbering(ref strFileNamingFormat, false);
+                                    vm.radioInfo = new MainWindowViewModel.programInfo { info_channel = new MainWindowViewModel.channelInfo { strName = info.strDetail }, timeStart = DateTime.Now.AddSeconds(-info.dwDuration) }; //%RN %RD of this schedule
                                     string strFileName = vm.ConversionFileFormatStringAdvance(strFileNamingFormat, MainWindowViewModel.FORMATTYPE.TYPE_FULLPATH, true, strPostfixString, strCodec, info.strComment);
 
                                     if (bNumbering)

@@ -633,15 +633,16 @@ namespace WpfApplication
 
         public void CallbackFunc_VolPeak(float f)
         {
-            double width = CanvasVolumePeakArea.ActualWidth;
-            double height = CanvasVolumePeakArea.ActualHeight;
-            if (0.0 == width || 0.0 == height)
-            {
-                return;
-            }
-
             this.Dispatcher.BeginInvoke((Action)(() =>
                 {
+                    // read here: the engine calls this from its own thread
+                    double width = CanvasVolumePeakArea.ActualWidth;
+                    double height = CanvasVolumePeakArea.ActualHeight;
+                    if (0.0 == width || 0.0 == height)
+                    {
+                        return;
+                    }
+
                     Line line0 = this.CanvasVolumePeakArea.Children[0] as Line;
                     line0.X1 = width / 2.0;
                     line0.X2 = width / 2.0;
@@ -679,6 +680,11 @@ namespace WpfApplication
         {
             win_main.Topmost = vm.bAlwaysOnTop;
             this.Topmost = vm.bAlwaysOnTop;
+        }
+
+        private void CheckBox_MuteSysSound(object sender, RoutedEventArgs e)
+        {
+            gomrec.SendCommand(CONTROLLER_COMMAND.CMD_SET_SYSSOUNDOFF, (IntPtr)(vm.bMuteSysSound ? 1 : 0), IntPtr.Zero);
         }
 
         private void Button_EditSaveFolder(object sender, RoutedEventArgs e)

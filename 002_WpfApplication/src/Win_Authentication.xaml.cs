@@ -19,7 +19,7 @@ namespace WpfApplication
             ET_CONTINUE
         }
 
-        public ExitType exittype = ExitType.ET_CONTINUE;
+        public ExitType exittype = ExitType.ET_EXIT;
 
         private MainWindowViewModel vm;
         private MainWindowViewModel.AppType2 at;

@@ -24,6 +24,7 @@ namespace WpfApplication
         DateTime? dtEnd = null;
         List<string> list_rule;
         int nRuleIndex;
+        string strChannel;    // from the programme guide, kept in strDetail for %RN
         Win_Calendar_Popup cal_start, cal_end;
 
         // edit == null adds a new entry; otherwise the given entry is changed on OK
@@ -154,6 +155,7 @@ namespace WpfApplication
                 return;
 
             MainWindowViewModel.programInfo radio = vm.radioInfo;
+            strChannel = radio.info_channel.strName;
             combo_target.SelectedIndex = (int)eSchedulerTarget.ST_RADIOBROADCAST;
             txtbox_url.Text = radio.info_channel.strUrl;
             txtbox_title.Text = radio.strProgramTitle;
@@ -193,6 +195,7 @@ namespace WpfApplication
             info.nTarget = (eSchedulerTarget)combo_target.SelectedIndex;
             info.strTargetUrl = txtbox_url.IsEnabled ? txtbox_url.Text.Trim() : string.Empty;
             info.strComment = txtbox_title.Text;
+            info.strDetail = strChannel ?? info.strDetail;
             info.nHour = combo_hour.SelectedIndex;
             info.nMinute = combo_minute.SelectedIndex;
             info.nSecond = 0;

@@ -161,6 +161,7 @@ namespace CLILordaZa
                             r.wo = new WaveOutEvent();
                             r.wo.Init(r.bwp);
                             r.wo.Play();
+                            Fire(CONTROLLER_CALLBACK.CBCMD_RADIOICYNOTIFY, r.nID);   // the address again over the last "n%"
                         }
                     }
                 }
