@@ -267,8 +267,9 @@ namespace WpfApplication
             Con_Recordings sel = (ListviewPlayList.SelectedItem as ListViewItem)?.Content as Con_Recordings;
             if (null != sel)
             {
+                int nTotal = (int)sel.GetTotalTime();
                 SliderPlay.Maximum = sel.GetTotalTime();
-                LabelPlayTotalTime.Content = string.Format("{0:00}:{1:00}", (int)sel.GetTotalTime() / 60, (int)sel.GetTotalTime() % 60);
+                LabelPlayTotalTime.Content = string.Format("{0:00}:{1:00}", nTotal / 60, nTotal % 60);
             }
         }
 
