@@ -1,11 +1,10 @@
 /*
  * Stand-in for the statistics server that receives the program's start and usage triggers: each
- * trigger is appended, without blocking the caller, as one line to statistics.log in the program's
+ * trigger is appended, before Send returns, as one line to statistics.log in the program's
  * data folder (%AppData%\Pelvonex\LordaZa\).
  */
 using System;
 using System.IO;
-using System.Threading.Tasks;
 
 namespace Statistics
 {
@@ -16,19 +15,16 @@ namespace Statistics
         public static void Send(string strKind, string strData)
         {
             string strLine = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + strKind + "\t" + strData + Environment.NewLine;
-            Task.Run(() =>
+            try
             {
-                try
+                string strFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Pelvonex", "LordaZa");
+                lock (oLock)
                 {
-                    string strFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Pelvonex", "LordaZa");
-                    lock (oLock)
-                    {
-                        Directory.CreateDirectory(strFolder);
-                        File.AppendAllText(Path.Combine(strFolder, "statistics.log"), strLine);
-                    }
+                    Directory.CreateDirectory(strFolder);
+                    File.AppendAllText(Path.Combine(strFolder, "statistics.log"), strLine);
                 }
-                catch (Exception) { }
-            });
+            }
+            catch (Exception) { }
         }
     }
 }

@@ -173,6 +173,19 @@ namespace LordaZa.Tests
         }
 
         [Fact]
+        public void WeekdayScheduleStaysQuietBeforeItsStartDate()
+        {
+            DateTime at = DateTime.Now.AddSeconds(1), start = at.Date.AddDays(7);
+            bool[] arrDay = new bool[7];
+            arrDay[(int)at.DayOfWeek] = true;
+            eng.SetSchedulerList(new[] { new sTimerinfo { nID = 43, bOn = true, nTarget = eSchedulerTarget.ST_PC, dwDuration = 1, nYear = start.Year, nMonth = start.Month, nDate = start.Day,
+                nHour = at.Hour, nMinute = at.Minute, nSecond = at.Second, bSun = arrDay[0], bMon = arrDay[1], bTue = arrDay[2], bWed = arrDay[3], bThu = arrDay[4], bFri = arrDay[5], bSat = arrDay[6] } });
+            eng.BeginMainTimer();
+
+            Assert.False(Got(CONTROLLER_CALLBACK.CBCMD_SCHEDULERALARM, 43, 1));
+        }
+
+        [Fact]
         public void PlayOfMissingFileReportsPlayError()
         {
             eng.SendCommand(CONTROLLER_COMMAND.CMD_PLAY, Marshal.StringToHGlobalUni("/no/such/file.wav"), IntPtr.Zero);

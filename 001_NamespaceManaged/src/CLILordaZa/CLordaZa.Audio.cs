@@ -20,7 +20,7 @@ namespace CLILordaZa
     public partial class CLordaZa
     {
         const int VIS_FRAMES = 4096;
-        readonly IntPtr pVis = Marshal.AllocHGlobal(VIS_FRAMES * 4);   // DATAFILL buffer, 16-bit stereo, kept for the engine's life
+        readonly IntPtr pVis = GCHandle.Alloc(new byte[VIS_FRAMES * 4], GCHandleType.Pinned).AddrOfPinnedObject();   // DATAFILL buffer, 16-bit stereo, zeroed, pinned for the engine's life
 
         readonly object oRec = new object();
         sEndpointInfo ep, epCap;   // chosen / being captured

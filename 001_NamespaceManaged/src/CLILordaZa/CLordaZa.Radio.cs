@@ -160,7 +160,8 @@ namespace CLILordaZa
                         {
                             r.wo = new WaveOutEvent();
                             r.wo.Init(r.bwp);
-                            r.wo.Play();
+                            if (!r.bPause)   // paused while buffering: RadioPause starts it
+                                r.wo.Play();
                             Fire(CONTROLLER_CALLBACK.CBCMD_RADIOICYNOTIFY, r.nID);   // the address again over the last "n%"
                         }
                     }
@@ -261,7 +262,8 @@ namespace CLILordaZa
                 DateTime dt = arrDay.Any(b => b) ? now.Date + ts : new DateTime(t.nYear, t.nMonth, t.nDate) + ts;
                 if (arrDay.Any(b => b))
                 {
-                    if (!arrDay[(int)now.DayOfWeek] || (t.nYearEnd > 0 && now.Date > new DateTime(t.nYearEnd, t.nMonthEnd, t.nDateEnd)))
+                    if (!arrDay[(int)now.DayOfWeek] || (t.nYear > 0 && now.Date < new DateTime(t.nYear, t.nMonth, t.nDate))
+                        || (t.nYearEnd > 0 && now.Date > new DateTime(t.nYearEnd, t.nMonthEnd, t.nDateEnd)))
                         return null;
                 }
                 double fLate = (now - dt).TotalSeconds;
