@@ -267,9 +267,9 @@ namespace WpfApplication
             Con_Recordings sel = (ListviewPlayList.SelectedItem as ListViewItem)?.Content as Con_Recordings;
             if (null != sel)
             {
-                int nTotal = (int)sel.GetTotalTime();
-                SliderPlay.Maximum = sel.GetTotalTime();
-                LabelPlayTotalTime.Content = string.Format("{0:00}:{1:00}", nTotal / 60, nTotal % 60);
+                double fTotal = sel.GetTotalTime();
+                SliderPlay.Maximum = fTotal;
+                LabelPlayTotalTime.Content = string.Format("{0:00}:{1:00}", (int)fTotal / 60, (int)fTotal % 60);
             }
         }
 
@@ -534,12 +534,7 @@ namespace WpfApplication
         {
             System.Threading.Tasks.Task.Run(() =>
             {
-                bool bOk = false;
-                if (File.Exists(strSrc))
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(strDst));
-                    bOk = gomrec.EncodeFile(strSrc, strDst, fmt);
-                }
+                bool bOk = File.Exists(strSrc) && gomrec.EncodeFile(strSrc, strDst, fmt);
                 if (bOk)
                     File.Delete(strSrc);
 

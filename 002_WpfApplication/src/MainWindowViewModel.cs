@@ -353,9 +353,8 @@ namespace WpfApplication
                 return;
 
             bool[] arrDays = { info.bSun, info.bMon, info.bTue, info.bWed, info.bThu, info.bFri, info.bSat };   // DayOfWeek order
-            DateTime dtFrom = DateTime.Today;
-            if (info.nYear > 0 && new DateTime(info.nYear, info.nMonth, info.nDate) > dtFrom)
-                dtFrom = new DateTime(info.nYear, info.nMonth, info.nDate);
+            DateTime dtStart = (info.nYear > 0) ? new DateTime(info.nYear, info.nMonth, info.nDate) : DateTime.MinValue;
+            DateTime dtFrom = (dtStart > DateTime.Today) ? dtStart : DateTime.Today;
             for (int i = 0; i <= 7 && arrDays.Contains(true); i++)
             {
                 DateTime dt = dtFrom.AddDays(i) + new TimeSpan(info.nHour, info.nMinute, info.nSecond);

@@ -259,13 +259,11 @@ namespace CLILordaZa
             {
                 bool[] arrDay = { t.bSun, t.bMon, t.bTue, t.bWed, t.bThu, t.bFri, t.bSat };
                 TimeSpan ts = new TimeSpan(t.nHour, t.nMinute, t.nSecond);
-                DateTime dt = arrDay.Any(b => b) ? now.Date + ts : new DateTime(t.nYear, t.nMonth, t.nDate) + ts;
-                if (arrDay.Any(b => b))
-                {
-                    if (!arrDay[(int)now.DayOfWeek] || (t.nYear > 0 && now.Date < new DateTime(t.nYear, t.nMonth, t.nDate))
-                        || (t.nYearEnd > 0 && now.Date > new DateTime(t.nYearEnd, t.nMonthEnd, t.nDateEnd)))
-                        return null;
-                }
+                bool bWeekly = arrDay.Any(b => b);
+                DateTime dt = bWeekly ? now.Date + ts : new DateTime(t.nYear, t.nMonth, t.nDate) + ts;
+                if (bWeekly && (!arrDay[(int)now.DayOfWeek] || (t.nYear > 0 && now.Date < new DateTime(t.nYear, t.nMonth, t.nDate))
+                    || (t.nYearEnd > 0 && now.Date > new DateTime(t.nYearEnd, t.nMonthEnd, t.nDateEnd))))
+                    return null;
                 double fLate = (now - dt).TotalSeconds;
                 return (fLate >= 0 && fLate < (t.bAllowDelayStart ? Math.Max(t.dwDuration, 3) : 3)) ? dt : (DateTime?)null;
             }

@@ -115,8 +115,8 @@ namespace CLILordaZa
                     {
                         string strUrl = TakeString(lParam);
                         eRadioPlayState mode = (eRadioPlayState)(int)wParam;
-                        string strFolder = GetSaveFolder().Length > 0 ? GetSaveFolder() : strTempFolder;
-                        Post(() => RadioStart(0, strUrl, mode, Path.Combine(strFolder, "Radio_" + DateTime.Now.ToString("yyyyMMdd_HHmmss")), null));
+                        string strFolder = GetSaveFolder();
+                        Post(() => RadioStart(0, strUrl, mode, Path.Combine(strFolder.Length > 0 ? strFolder : strTempFolder, "Radio_" + DateTime.Now.ToString("yyyyMMdd_HHmmss")), null));
                     }
                     break;
                 case CONTROLLER_COMMAND.CMD_RADIO_PAUSE: Post(() => RadioPause(0)); break;
