@@ -106,6 +106,7 @@ namespace WpfApplication
             catch (Exception ex)
             {
                 ForceExitApp();
+                return;
             }
 
 			// A zero timeout tests without blocking. False means another process owns the mutex,
@@ -189,6 +190,7 @@ namespace WpfApplication
             // after the built-in one, so its keys take precedence.
             if(System.IO.File.Exists(strPath))
             {
+                resource = new ResourceDictionary();
                 resource.Source = new Uri(strPath, UriKind.Absolute);
 
                 Application.Current.Resources.MergedDictionaries.Add(resource);

@@ -102,6 +102,7 @@ namespace WpfApplication
 
         void watcher_Renamed(object sender, RenamedEventArgs e)
         {
+            watcher.Filter = e.Name;
             SetPath(e.FullPath);
         }
 

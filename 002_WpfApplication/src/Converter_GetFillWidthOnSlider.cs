@@ -17,7 +17,7 @@ namespace WpfApplication
                 double actWidth = (double)values[0];
                 double maximum = (double)values[1];
                 double value = (double)values[2];
-                return actWidth * maximum / value;
+                return actWidth * value / maximum;
             }
             catch
             {

@@ -16,7 +16,6 @@ namespace WpfApplication
         {
             Button tool = values[0] as Button;
             var mp = System.Windows.Forms.Cursor.Position;
-            Point ap = tool.PointToScreen(new Point(0, 0));
 
             double left = tool.ActualWidth;
             double top = tool.ActualHeight;

@@ -52,8 +52,7 @@ namespace WpfApplication
             {
                 if (setCookieHeader != null)
                 {
-                    Cookie cookie = new Cookie(); //create cookie
-                    this.CookieContainer.Add(cookie);
+                    this.CookieContainer.SetCookies(response.ResponseUri, setCookieHeader);
                 }
             }
             return response;

@@ -20,7 +20,7 @@ namespace WpfApplication
         public static readonly DependencyProperty FadeToProperty = DependencyProperty.Register(
             "FadeTo", typeof(FadeDirection), typeof(CustomFadeButton), new FrameworkPropertyMetadata(FadeDirection.FadeToShow, new PropertyChangedCallback(ChangeFadeToProperty)));
 
-        public FadeDirection FadeTo { get; set; }
+        public FadeDirection FadeTo { get { return (FadeDirection)GetValue(FadeToProperty); } set { SetValue(FadeToProperty, value); } }
 
         private static void ChangeFadeToProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -12,7 +12,7 @@ namespace WpfApplication
         public static readonly DependencyProperty MainActivatedProperty = DependencyProperty.Register(
             "MainActivated", typeof(bool), typeof(CustomMainActivatedButton), new FrameworkPropertyMetadata(false, new PropertyChangedCallback(ChangeMainActivatedProperty)));
 
-        public bool MainActivated { get; set; }
+        public bool MainActivated { get { return (bool)GetValue(MainActivatedProperty); } set { SetValue(MainActivatedProperty, value); } }
 
         private static void ChangeMainActivatedProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

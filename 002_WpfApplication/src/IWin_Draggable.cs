@@ -276,7 +276,7 @@ namespace WpfApplication
 
 			// The current rectangle, not the proposed one, picks the monitor. Example with
 			// work-area left 0 and shadow 10: a proposed X of 12 is within 15, so X becomes -10.
-			Rectangle wndr = new Rectangle((int)Left, (int)Top, (int)ActualWidth, (int)ActualHeight);
+			Rectangle wndr = new Rectangle((int)(Left / fWeightX), (int)(Top / fWeightY), (int)(ActualWidth / fWeightX), (int)(ActualHeight / fWeightY));
 			// もっとも面積が大きく交差するモニタを利用してWorkAreaをコピー
 			Rectangle r = System.Windows.Forms.Screen.FromRectangle(wndr).WorkingArea;
 			// DPI補正（WorkAreaを利用）

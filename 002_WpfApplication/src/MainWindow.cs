@@ -291,7 +291,7 @@ namespace WpfApplication
                     {
                         if (false == watch.IsRunning)
                         {
-                            watch.Stop();
+                            watch.Reset();
                             watch.Start();
                         }
 
@@ -536,7 +536,7 @@ namespace WpfApplication
 
                 //time slider
                 uint totalSec = (uint)fTime;
-                uint min = (totalSec % 3600) / 60;
+                uint min = totalSec / 60;
                 uint sec = (totalSec % 3600) % 60;
 
                 LabelPlayTime.Content = string.Format("{0:00}:{1:00}", min, sec);

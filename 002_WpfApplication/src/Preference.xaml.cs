@@ -738,7 +738,7 @@ namespace WpfApplication
             info.WindowStyle = ProcessWindowStyle.Normal;
             info.FileName = "SndVol.exe";
 
-            Process pro = new Process();
+            using Process pro = new Process();
             pro.StartInfo = info;
             pro.Start();
         }
@@ -873,6 +873,7 @@ namespace WpfApplication
                         slider_vol_pcsound.IsEnabled = true;
                         slider_vol_pcsound.Value = device.AudioEndpointVolume.MasterVolumeLevelScalar;
                         device.AudioEndpointVolume.OnVolumeNotification += new AudioEndpointVolumeNotificationDelegate(AudioEndpointVolume_OnVolumeNotification_render);
+                        slider_vol_pcsound.ValueChanged -= slider_vol_ValueChanged_render;
                         slider_vol_pcsound.ValueChanged += new RoutedPropertyChangedEventHandler<double>(slider_vol_ValueChanged_render);
                     }
                     else
@@ -898,6 +899,7 @@ namespace WpfApplication
                         slider_vol_mic.IsEnabled = true;
                         slider_vol_mic.Value = device.AudioEndpointVolume.MasterVolumeLevelScalar;
                         device.AudioEndpointVolume.OnVolumeNotification += new AudioEndpointVolumeNotificationDelegate(AudioEndpointVolume_OnVolumeNotification_capture);
+                        slider_vol_mic.ValueChanged -= slider_vol_ValueChanged_capture;
                         slider_vol_mic.ValueChanged += new RoutedPropertyChangedEventHandler<double>(slider_vol_ValueChanged_capture);
                     }
                     else

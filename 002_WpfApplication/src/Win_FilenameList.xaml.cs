@@ -66,7 +66,7 @@ namespace WpfApplication
                     if (target != null)
                         target.radio.IsChecked = true;
                 }
-                if (vm.arrStrFilenaming.Length >= vm.nFilenamingIndex + 1)
+                if ((vm.nFilenamingIndex >= 0) && (vm.arrStrFilenaming.Length >= vm.nFilenamingIndex + 1))
                     txtNewName.Text = strDefault = vm.arrStrFilenaming[vm.nFilenamingIndex];
             }
             else if ((type == FileNameListType.FNLT_SCHEDULER) || (type == FileNameListType.FNLT_SCHEDULER_RADIKO))
@@ -155,6 +155,7 @@ namespace WpfApplication
                         if (bAutoNew)
                         {
                             stack_list.Children.RemoveAt(0);
+                            bAutoNew = false;
                             if (stack_list.Children.Count > nSelected)
                             {
                                 var target = stack_list.Children[nSelected] as Con_FilenameList;
@@ -176,7 +177,7 @@ namespace WpfApplication
                 {
                     vm.arrStrFilenaming = arrStrResult;
                 }
-                else if (type == FileNameListType.FNLT_SCHEDULER)
+                else if ((type == FileNameListType.FNLT_SCHEDULER) || (type == FileNameListType.FNLT_SCHEDULER_RADIKO))
                 {
                     list_strFileNaming.Clear();
                     foreach (var item in arrStrResult)

@@ -56,7 +56,14 @@ namespace WpfApplication
             System.Xml.XmlDocument xdoc = new System.Xml.XmlDocument();
             xdoc.XmlResolver = null;
             string path = AppDomain.CurrentDomain.BaseDirectory + "\\sample.xml";
-            xdoc.Load(path);
+            try
+            {
+                xdoc.Load(path);
+            }
+            catch
+            {
+                xdoc = null;
+            }
             
 
 

@@ -84,9 +84,9 @@ namespace WpfApplication
             var request = (HttpWebRequest)HttpWebRequest.Create(url);
             request.UserAgent = useragent;
 
-            var response = (HttpWebResponse)request.GetResponse();
-            var st = response.GetResponseStream();
-            var sr = new StreamReader(st);
+            using var response = (HttpWebResponse)request.GetResponse();
+            using var st = response.GetResponseStream();
+            using var sr = new StreamReader(st);
 
             var readstr = sr.ReadLine();
             if (readstr == "TRUE")
@@ -119,7 +119,7 @@ namespace WpfApplication
             var param = String.Format("<GRLAUNCHER_PARAM Command='checkversion' Lang='{0}' AgentName='{1}' ProgramID='{2}' ForceCheck='1' CheckMinorVersion='1' CheckBuildVersion='1' CheckDisabled='1'/>",
                                        lang, agentname, progname);
 
-            Process myProcess = new Process();
+            using Process myProcess = new Process();
             myProcess.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "GrLauncher.exe";
             myProcess.StartInfo.Arguments = "\"" + param + "\"";
 
@@ -287,7 +287,7 @@ namespace WpfApplication
             {
             }
 
-            Process myProcess = new Process();
+            using Process myProcess = new Process();
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.WorkingDirectory = datafolder;
             startInfo.FileName = copydatapath;

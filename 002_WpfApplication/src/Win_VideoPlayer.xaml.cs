@@ -28,6 +28,10 @@ namespace WpfApplication
                 this.slider_main.Value = (int)Math.Round(this.media.Position.TotalSeconds);
             };
             this.timer.Interval = TimeSpan.FromSeconds(1.0);
+            this.Closed += delegate (object s, EventArgs e)
+            {
+                this.timer.Stop();
+            };
 
             this.MouseLeftButtonDown += delegate (object s, MouseButtonEventArgs e)
             {

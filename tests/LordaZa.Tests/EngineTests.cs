@@ -41,7 +41,7 @@ namespace LordaZa.Tests
 
         bool Got(CONTROLLER_CALLBACK c, long l = 0, long w = 0) { return SpinWait.SpinUntil(() => q.Any(e => e.c == c && e.l == l && e.w == w), 10000); }
 
-        static byte[] B(params object[] parts) { return parts.SelectMany(p => p as byte[] ?? Encoding.ASCII.GetBytes((string)p)).ToArray(); }
+        internal static byte[] B(params object[] parts) { return parts.SelectMany(p => p as byte[] ?? Encoding.ASCII.GetBytes((string)p)).ToArray(); }
 
         static byte[] Meta(string s)
         {
@@ -52,7 +52,7 @@ namespace LordaZa.Tests
         }
 
         // one-connection HTTP server that sends the parts with a pause between them; returns the url and the request text
-        static (string, Task<string>) Serve(params byte[][] parts)
+        internal static (string, Task<string>) Serve(params byte[][] parts)
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
