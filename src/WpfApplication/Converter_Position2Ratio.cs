@@ -15,19 +15,15 @@ namespace WpfApplication
         CultureInfo culture)
         {
             Button tool = values[0] as Button;
-            var mp = System.Windows.Forms.Cursor.Position;
-
-            double left = tool.ActualWidth;
-            double top = tool.ActualHeight;
+            double width = tool.ActualWidth;
+            double height = tool.ActualHeight;
             double mx = (double)values[1];
             double my = (double)values[2];
 
-            double ret_x = mx / left;
-            double ret_y = my / top;
+            double ret_x = mx / width;
+            double ret_y = my / height;
 
-            Point point = new Point(ret_x, ret_y);
-
-            return point;
+            return new Point(ret_x, ret_y);
         }
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {

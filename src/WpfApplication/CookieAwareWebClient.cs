@@ -50,10 +50,7 @@ namespace WpfApplication
 
             if (setCookieHeader != null)
             {
-                if (setCookieHeader != null)
-                {
-                    this.CookieContainer.SetCookies(response.ResponseUri, setCookieHeader);
-                }
+                this.CookieContainer.SetCookies(response.ResponseUri, setCookieHeader);
             }
             return response;
         }

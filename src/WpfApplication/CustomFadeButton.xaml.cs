@@ -55,7 +55,7 @@ namespace WpfApplication
             Storyboard.SetTarget(animation, this);
             // Hidden rather than Collapsed keeps the button's layout space, and setting it only
             // after the storyboard finishes keeps the fade-out visible.
-            storyboard.Completed += (param0, param1) => { this.Visibility = System.Windows.Visibility.Hidden; };
+            storyboard.Completed += (s, a) => { this.Visibility = System.Windows.Visibility.Hidden; };
             storyboard.Begin();
         }
 

@@ -104,7 +104,7 @@ namespace WpfApplication
 		// WindowのShadowがModalになると表示されないバグ対策のMessageフック
 		private const UInt32 WM_NCACTIVATE = 0x0086;
 
-		protected bool bUseInsdeMonitorArea = true;
+		protected bool bUseInsideMonitorArea = true;
 		protected bool bUseMagneticEffect = true;
 		protected bool bAllowEscapeKey = true;
 
@@ -175,9 +175,7 @@ namespace WpfApplication
 		{
 			System.Windows.Rect wr = new System.Windows.Rect(r.Left, r.Top, r.Width, r.Height);
 			wr = ConvertRectWithDPI(wr);
-			r = new Rectangle((int)wr.Left, (int)wr.Top, (int)wr.Width, (int)wr.Height);
-
-			return r;
+			return new Rectangle((int)wr.Left, (int)wr.Top, (int)wr.Width, (int)wr.Height);
 		}
 
 
@@ -207,7 +205,7 @@ namespace WpfApplication
 		protected void SetInsideMonitorArea()
 		{
 			// モニタ領域に入っているかチェック
-			if (!bUseInsdeMonitorArea)
+			if (!bUseInsideMonitorArea)
 			{
 				return;
 			}

@@ -32,12 +32,12 @@ namespace WpfApplication
 			{
 				if (Child != null)
 				{
-					Child.MouseMove -= new MouseEventHandler(_controlledObject_MouseMove);
+					Child.MouseMove -= new MouseEventHandler(Child_MouseMove);
 				}
 				base.Child = value;
 				if (Child != null)
 				{
-					Child.MouseMove += new MouseEventHandler(_controlledObject_MouseMove);
+					Child.MouseMove += new MouseEventHandler(Child_MouseMove);
 				}
 			}
 		}
@@ -52,11 +52,10 @@ namespace WpfApplication
 				SetValue(MousePositionProperty, value);
 			}
 		}
-		private void _controlledObject_MouseMove(object sender, MouseEventArgs e)
+		private void Child_MouseMove(object sender, MouseEventArgs e)
 		{
 			// The position is relative to the child, not to the decorator.
-			Point mpos = e.GetPosition(Child);
-			MousePosition = mpos;
+			MousePosition = e.GetPosition(Child);
 		}
 	}
 
@@ -79,7 +78,7 @@ namespace WpfApplication
 			if (count != 0)
 				return accu / count;
 			else
-				return (double)0;
+				return 0.0;
 		}
 
 		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

@@ -148,10 +148,10 @@ namespace WpfApplication
             if (item.GetTargetItem().IsSelected)
                 Request_PlayStop(); //before the dialog: the engine closes the file meanwhile
             Win_RenameDlg dlg = new Win_RenameDlg(Path.GetFileNameWithoutExtension(strPath), 240 - vm.strSaveFolder.Length - 5);
-            if (true != dlg.MyShowDialog(this) || string.IsNullOrEmpty(dlg.str))
+            if (true != dlg.MyShowDialog(this) || string.IsNullOrEmpty(dlg.strNewName))
                 return;
 
-            string strNew = Path.Combine(Path.GetDirectoryName(strPath), dlg.str + Path.GetExtension(strPath));
+            string strNew = Path.Combine(Path.GetDirectoryName(strPath), dlg.strNewName + Path.GetExtension(strPath));
             if (File.Exists(strNew))
             {
                 MessageDlg.Show(this, this.FindResource("Message.warningrename_exist").ToString(), "", MessageDlgButton.OK);

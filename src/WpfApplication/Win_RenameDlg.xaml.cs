@@ -7,7 +7,7 @@ namespace WpfApplication {
     /// Interaction logic for Win_RenameDlg.xaml
     /// </summary>
     public partial class Win_RenameDlg : IWin_Draggable {
-        public string str;
+        public string strNewName;
         public Win_RenameDlg(string str, int nLengthAvailable) {
             InitializeComponent();
 
@@ -26,7 +26,7 @@ namespace WpfApplication {
         }
 
         private void CloseWithSaveChange() {
-            str = txtbox_main.Text;
+            strNewName = txtbox_main.Text;
             this.DialogResult = true;
             MyClose();
         }

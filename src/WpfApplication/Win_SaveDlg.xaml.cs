@@ -99,7 +99,7 @@ namespace WpfApplication {
             else {
                 strTargetName = s;
                 //check & update auto save file name option
-                vm.bAutoFileName = check_autosave.IsChecked == true ? true : false;
+                vm.bAutoFileName = check_autosave.IsChecked == true;
 
                 //새로운 파일 이름 입력시 마지막 선택된 항목 수정 안되도록
                 vm.nFilenamingIndex = nIndexOption;
@@ -123,7 +123,7 @@ namespace WpfApplication {
                 b = false;
             }
 
-            if (b == true) {
+            if (b) {
                 e.Handled = true;
             }
 

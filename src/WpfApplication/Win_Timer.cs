@@ -103,7 +103,7 @@ namespace WpfApplication
         {
             if (IsActive)
             {
-                RECTIMERTYPE type = RetrieveSchedulerTargetFromComboBox();
+                RECTIMERTYPE type = RetrieveTimerTypeFromComboBox();
                 if (bUsing)
                 {
                     int nLeftSeconds = win_main.GetRecordTimerSecLeft();
@@ -112,7 +112,7 @@ namespace WpfApplication
             }
         }
 
-        private RECTIMERTYPE RetrieveSchedulerTargetFromComboBox()
+        private RECTIMERTYPE RetrieveTimerTypeFromComboBox()
         {
             RECTIMERTYPE type = RECTIMERTYPE.RECTIMERTYPE_RECSTOP;
             ComboBoxItem item = Combo_Execution.SelectedItem as ComboBoxItem;
@@ -141,10 +141,9 @@ namespace WpfApplication
         private void Button_Apply(object sender, RoutedEventArgs e)
         {
             uint nMinTime;
-            bool bConvert = uint.TryParse(txtbox_min.Text, out nMinTime);
-            if (bConvert)
+            if (uint.TryParse(txtbox_min.Text, out nMinTime))
             {
-                RECTIMERTYPE type = RetrieveSchedulerTargetFromComboBox();
+                RECTIMERTYPE type = RetrieveTimerTypeFromComboBox();
                 uint nCountTime = nMinTime * 60;
                 win_main.RequestSetRecordTimer(type, nCountTime);
             }

@@ -16,32 +16,32 @@ namespace WpfApplication.Commands
 	{
 		public override void Execute(object parameter)
 		{
-			Window getTaskbarWindow = GetTaskbarWindow(parameter);
-			getTaskbarWindow.Hide();
+			Window wnd = GetTaskbarWindow(parameter);
+			wnd.Hide();
 			// Makes bound controls re-evaluate CanExecute at once, so after hiding, Show becomes
 			// enabled and Hide disabled.
 			CommandManager.InvalidateRequerySuggested();
 		}
 		public override bool CanExecute(object parameter)
 		{
-			Window getTaskbarWindow = GetTaskbarWindow(parameter);
+			Window wnd = GetTaskbarWindow(parameter);
 			// Show uses the opposite visibility test, so for a given window exactly one of the
 			// pair is enabled.
-			return ((getTaskbarWindow != null) && getTaskbarWindow.IsVisible);
+			return ((wnd != null) && wnd.IsVisible);
 		}
 	}
 	public class ShowSampleWindowCommand : CommandBase<ShowSampleWindowCommand>
 	{
 		public override void Execute(object parameter)
 		{
-			Window getTaskbarWindow = GetTaskbarWindow(parameter);
-			getTaskbarWindow.Show();
+			Window wnd = GetTaskbarWindow(parameter);
+			wnd.Show();
 			CommandManager.InvalidateRequerySuggested();
 		}
 		public override bool CanExecute(object parameter)
 		{
-			Window getTaskbarWindow = GetTaskbarWindow(parameter);
-			return ((getTaskbarWindow != null) && !getTaskbarWindow.IsVisible);
+			Window wnd = GetTaskbarWindow(parameter);
+			return ((wnd != null) && !wnd.IsVisible);
 		}
 	}
 	class CommandActivate : CommandBase<CommandActivate>
@@ -49,7 +49,7 @@ namespace WpfApplication.Commands
 		public override void Execute(object parameter)
 		{
 			var wnd = MainWindow.GetMainWindow();
-			if ((wnd) != null) { wnd.TrayAndTaskbar(); wnd.Activate(); }
+			if (wnd != null) { wnd.TrayAndTaskbar(); wnd.Activate(); }
 			CommandManager.InvalidateRequerySuggested();
 		}
 		public override bool CanExecute(object parameter)
@@ -62,7 +62,7 @@ namespace WpfApplication.Commands
 		public override void Execute(object parameter)
 		{
 			var wnd = Win_Update.GetInstance();
-			if ((wnd) != null) { wnd.MyShowDialog( MainWindow.GetMainWindow()); }
+			if (wnd != null) { wnd.MyShowDialog( MainWindow.GetMainWindow()); }
 			CommandManager.InvalidateRequerySuggested();
 		}
 		public override bool CanExecute(object parameter)
@@ -79,7 +79,7 @@ namespace WpfApplication.Commands
 			if (v_param != null)
 			{
 				var wnd = v_param.GetMainWindow();
-				if ((wnd) != null) { wnd.Close(); }
+				if (wnd != null) { wnd.Close(); }
 			}
 			CommandManager.InvalidateRequerySuggested();
 		}

@@ -14,7 +14,7 @@ namespace WebBrowserOnTransparentWindow
     {
         Window _owner;
         FrameworkElement _placementTarget;
-        Window _form;
+        Window _browserWindow;
         bool bClosed = false;
 
         public WebBrowser WebBrowser { get; }
@@ -24,7 +24,7 @@ namespace WebBrowserOnTransparentWindow
             _placementTarget = placementTarget;
             _owner = Window.GetWindow(placementTarget);
             WebBrowser = new WebBrowser();
-            _form = new Window
+            _browserWindow = new Window
             {
                 WindowStyle = WindowStyle.None,
                 ResizeMode = ResizeMode.NoResize,
@@ -36,10 +36,10 @@ namespace WebBrowserOnTransparentWindow
             var notifier = _owner as IWebBrowserOverlayNotifier;
             if (notifier != null)
             {
-                _form.Activated += delegate { notifier.OnBrowserActivated(); };
-                _form.Deactivated += delegate { notifier.OnBrowserDeActivated(); };
+                _browserWindow.Activated += delegate { notifier.OnBrowserActivated(); };
+                _browserWindow.Deactivated += delegate { notifier.OnBrowserDeActivated(); };
             }
-            _form.Closed += delegate { bClosed = true; };
+            _browserWindow.Closed += delegate { bClosed = true; };
             _owner.LocationChanged += delegate { OnSizeLocationChanged(); };
             _placementTarget.SizeChanged += delegate { OnSizeLocationChanged(); };
             _owner.IsVisibleChanged += delegate { ShowWithOwner(); };
@@ -52,12 +52,12 @@ namespace WebBrowserOnTransparentWindow
                 return;
             if (_owner.IsVisible)
             {
-                _form.Show();
+                _browserWindow.Show();
                 OnSizeLocationChanged();
             }
             else
             {
-                _form.Hide();
+                _browserWindow.Hide();
             }
         }
 
@@ -69,10 +69,10 @@ namespace WebBrowserOnTransparentWindow
 
             // PointToScreen gives device pixels; Left and Top are in DPI-scaled units.
             Point pt = source.CompositionTarget.TransformFromDevice.Transform(_placementTarget.PointToScreen(new Point()));
-            _form.Left = pt.X;
-            _form.Top = pt.Y;
-            _form.Width = _placementTarget.ActualWidth;
-            _form.Height = _placementTarget.ActualHeight;
+            _browserWindow.Left = pt.X;
+            _browserWindow.Top = pt.Y;
+            _browserWindow.Width = _placementTarget.ActualWidth;
+            _browserWindow.Height = _placementTarget.ActualHeight;
         }
     }
 }
