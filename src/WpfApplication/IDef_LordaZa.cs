@@ -81,7 +81,7 @@ namespace WpfApplication
 		TT_PCSPEAKER = 0,
 		TT_MIC,
 		TT_STREAMING,
-		TT_BROADCST
+		TT_BROADCAST
 	}
 
 	/// <summary>

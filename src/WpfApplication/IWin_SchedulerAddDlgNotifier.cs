@@ -5,6 +5,6 @@ namespace WpfApplication
 {
     internal interface IWin_SchedulerAddDlgNotifier
     {
-        void IWin_SchedulerAddDlgOpend();
+        void IWin_SchedulerAddDlgOpened();
     }
 }

@@ -397,7 +397,7 @@ namespace WpfApplication
         }
 
         //the engine records the stream itself
-        void AddTaskListStreamming(sTimerinfo info)
+        void AddTaskListStreaming(sTimerinfo info)
         {
             AddScheduleTask(info, TaskTarget.TT_STREAMING);
         }
@@ -405,7 +405,7 @@ namespace WpfApplication
         void PushRadikoRecord(sTimerinfo info)
         {
             stack_radiko.Push(info);
-            AddScheduleTask(info, TaskTarget.TT_BROADCST);
+            AddScheduleTask(info, TaskTarget.TT_BROADCAST);
         }
 
         void FinishRadikoRecord(sTimerinfo info)
@@ -530,7 +530,7 @@ namespace WpfApplication
         }
 
         //captured stream: encode into the save folder on a worker thread
-        void PostTratement(int nID, string strSrc, string strDst, string strCodec, sMYSAMPLEFORMATEX fmt, int nCommand)
+        void PostTreatment(int nID, string strSrc, string strDst, string strCodec, sMYSAMPLEFORMATEX fmt, int nCommand)
         {
             System.Threading.Tasks.Task.Run(() =>
             {

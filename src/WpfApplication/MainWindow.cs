@@ -25,9 +25,9 @@ namespace WpfApplication
 {
     public partial class MainWindow : IWin_Draggable, IWin_SchedulerAddDlgNotifier, WebBrowserOnTransparentWindow.IWebBrowserOverlayNotifier
     {
-        #region menber var
+        #region member var
 
-        bool bRegisted;
+        bool bRegistered;
 
         const double fThreshold = 0.03f;
         const int nWaitTime = 500;
@@ -105,7 +105,7 @@ namespace WpfApplication
         {
             if(null != gomrec)
             {
-                bRegisted = true;
+                bRegistered = true;
                 gomrec.SetCallbackFunc_Command(CallbackFunc_Command);
             }
         }
@@ -114,7 +114,7 @@ namespace WpfApplication
         {
             if (null != gomrec)
             {
-                bRegisted = false;
+                bRegistered = false;
                 gomrec.UnSetCallbackFunc_Command();
             }
         }
@@ -125,7 +125,7 @@ namespace WpfApplication
 
         private void CallbackFunc_Command(NamespaceManaged.CONTROLLER_CALLBACK cbcmd, IntPtr lParam, IntPtr wParam)
         {
-            if (false == bRegisted)
+            if (false == bRegistered)
                 return;
 
 
@@ -143,7 +143,7 @@ namespace WpfApplication
                     {
                         int new_state = (int)lParam;
                         int nCount = (int)wParam & 0x7FFFFFFF;
-                        bool bByAuto = ((((int)wParam & 0x80000000) == 0) ? false : true);
+                        bool bByAuto = (((int)wParam & 0x80000000) != 0);
 
                         CallbackFunc_StateChanged(new_state, nCount, bByAuto);
                     }
@@ -328,11 +328,11 @@ namespace WpfApplication
         private void CallbackFunc_StateChanged(int state_new, int nCount, bool bByAuto)
         {
             {
-                if (MainWindowViewModel.RECSTATE.STATE_BEGINREC == vm.rec_state && 2 == state_new)
+                if (MainWindowViewModel.RECSTATE.STATE_BEGINREC == vm.rec_state && (int)NamespaceManaged.eREC_STATE.STATE_REC == state_new)
                 {
                     CallbackFunc_NewRecording(nCount);
                 }
-                else if (MainWindowViewModel.RECSTATE.STATE_FINISHREC == vm.rec_state && 0 == state_new)
+                else if (MainWindowViewModel.RECSTATE.STATE_FINISHREC == vm.rec_state && (int)NamespaceManaged.eREC_STATE.STATE_STOP == state_new)
                 {
                     CallbackFunc_EndRecording(nCount);
                 }
@@ -437,8 +437,8 @@ namespace WpfApplication
                     string strPath = gomrec.GetCurRecFilePath();
 
                     int nStart = strPath.LastIndexOf("\\") + 1;
-                    int nEnd = strPath.LastIndexOf(".") - nStart;
-                    string strName = strPath.Substring(nStart, nEnd);
+                    int nLength = strPath.LastIndexOf(".") - nStart;
+                    string strName = strPath.Substring(nStart, nLength);
 
                     stTask.sName = strName;
                 }
@@ -573,7 +573,7 @@ namespace WpfApplication
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 string strMessage = this.FindResource("Message.cannotplay_nodevice").ToString();
-                MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
+                MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
             }));
         }
 
@@ -624,12 +624,12 @@ namespace WpfApplication
                 {
                     case NamespaceManaged.eRadioError.RE_FILEOPEN:
                         string strMessage = this.FindResource("Message.alert_radio_error_openfile").ToString();
-                        MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
+                        MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
                         break;
 
                     case NamespaceManaged.eRadioError.RE_STREAMMINGOPEN:
                         string strMessage2 = this.FindResource("Message.alert_radio_error_openfile").ToString();
-                        MessageDlgResult result2 = MessageDlg.Show(this, strMessage2, "", MessageDlgButton.OK, null);
+                        MessageDlg.Show(this, strMessage2, "", MessageDlgButton.OK, null);
                         break;
                 }
             }));
@@ -719,9 +719,9 @@ namespace WpfApplication
                                 }
                                 else if (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_STREAMMINGADDRESS)//iCast
                                 {
-                                    if (NetworkInterface.GetIsNetworkAvailable()) //Stream available when only with network connnecting. 
+                                    if (NetworkInterface.GetIsNetworkAvailable()) //Stream available when only with network connecting. 
                                     {
-                                        AddTaskListStreamming(info);
+                                        AddTaskListStreaming(info);
                                     }
                                     else
                                     {
@@ -731,7 +731,7 @@ namespace WpfApplication
                                 }
                                 else if (info.nTarget == NamespaceManaged.eSchedulerTarget.ST_RADIOBROADCAST)//Radiko
                                 {
-                                    if (NetworkInterface.GetIsNetworkAvailable()) //Stream available when only with network connnecting. 
+                                    if (NetworkInterface.GetIsNetworkAvailable()) //Stream available when only with network connecting. 
                                     {
                                         PushRadikoRecord(info);
                                     }
@@ -801,14 +801,12 @@ namespace WpfApplication
 
                                     NamespaceManaged.sMYSAMPLEFORMATEX sFmt = gomrec.GetFormatEx(strCodec, nQuality);
 
-                                    int nTargetSamplerate = (int)sFmt.format.nSamplesPerSec;
-                                    int nTargetBitPerSample = (int)sFmt.format.nBitPerSample;
 
 
                                     int nCommand = info.nCommand;
 
 
-                                    PostTratement(info.nID, strPath, strFileName, strCodec, sFmt, nCommand);
+                                    PostTreatment(info.nID, strPath, strFileName, strCodec, sFmt, nCommand);
                                     //fileio end
 
                                     bool bOnce = ((!info.bMon) && (!info.bTue) && (!info.bWed) && (!info.bThu) && (!info.bFri) && (!info.bSat) && (!info.bSun));
@@ -880,7 +878,7 @@ namespace WpfApplication
 
 
                 string strMessage = this.FindResource("Message.failconnect").ToString();
-                MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
+                MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
 
 
                 if (MainWindowViewModel.RECSTATE.STATE_STOP != vm.rec_state)
@@ -924,7 +922,7 @@ namespace WpfApplication
 
             if (false == vm.bConnected)
             {
-                bool bLoopBack = ((vm.enumRecTarget == NamespaceManaged.REC_TARGET.RT_PCSOUND) ? true : false);
+                bool bLoopBack = (vm.enumRecTarget == NamespaceManaged.REC_TARGET.RT_PCSOUND);
                 string strDevice = (vm.enumRecTarget == NamespaceManaged.REC_TARGET.RT_PCSOUND) ? vm.strTargetPCSound : vm.strTargetMic;
 
 
@@ -937,7 +935,7 @@ namespace WpfApplication
                 else
                 {
                     string strMessage = this.FindResource("Message.cannotrec_nodevice").ToString();
-                    MessageDlgResult result = MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
+                    MessageDlg.Show(this, strMessage, "", MessageDlgButton.OK, null);
 
                     return;
                 }
@@ -976,7 +974,7 @@ namespace WpfApplication
 
             if (null != gomrec)
             {
-                IntPtr ptr = (bForce == true) ? ((IntPtr)1) : IntPtr.Zero;
+                IntPtr ptr = bForce ? (IntPtr)1 : IntPtr.Zero;
 
                 gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_STOP, ptr, IntPtr.Zero);
             }

@@ -53,12 +53,12 @@ namespace WpfApplication
                 gomrec.SendCommand(CONTROLLER_COMMAND.CMD_PLAYSEEK, (IntPtr)(&fSeekTime), IntPtr.Zero);
             }
         }
-        private void CommandRadioPlay(string str, int n)
+        private void CommandRadioPlay(string strUrl, int nMode)
         {
             if (gomrec != null)
             {
-                IntPtr psz = Marshal.StringToHGlobalUni(str);
-                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_RADIO_PLAY, psz, (IntPtr)n);
+                IntPtr psz = Marshal.StringToHGlobalUni(strUrl);
+                gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_RADIO_PLAY, psz, (IntPtr)nMode);
             }
         }
         private void CommandRadioPause()
@@ -130,8 +130,8 @@ namespace WpfApplication
             {
                 if (rcVirtualScreen.Contains(nPosX, nPosY))
                 {
-                    Left = (double)nPosX;
-                    Top = (double)nPosY;
+                    Left = nPosX;
+                    Top = nPosY;
                 }
                 else
                 {
@@ -163,7 +163,7 @@ namespace WpfApplication
                 if (args[1] == "/radiko")
                 {
                     MessageHelper msgHelper = new MessageHelper();
-                    msgHelper.sendWindowsStringMessage((int)curProcess.MainWindowHandle, 0, args[2]);
+                    msgHelper.sendWindowsStringMessage((int)curProcess.MainWindowHandle, (int)MYCOPYDATATYPE.MCDT_RADIKO, args[2]);
                 }
             }
             else if (nLen == 2)
@@ -416,15 +416,12 @@ namespace WpfApplication
                 ListviewScheduleList.Items.Add(item);
             }
             int mute = (int)gomrec.SendCommand2(CONTROLLER_COMMAND.CMD_GET_SYSSOUNDOFF, IntPtr.Zero, IntPtr.Zero);
-            bMuteSysSound_back = (mute == 1) ? true : false;
+            bMuteSysSound_back = (mute == 1);
             mute = vm.bMuteSysSound ? 1 : 0;
             gomrec.SendCommand(NamespaceManaged.CONTROLLER_COMMAND.CMD_SET_SYSSOUNDOFF, (IntPtr)mute, IntPtr.Zero);
             Topmost = vm.bAlwaysOnTop;
             _EndpointRefresh();
 
-            ListviewPlayList.LayoutUpdated += new EventHandler((param0, param1) =>
-                {
-                });
 
             AppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             AppDataPath = Path.Combine( AppDataPath, "Pelvonex\\LordaZa\\" );
@@ -434,8 +431,7 @@ namespace WpfApplication
             if (!di.Exists)
                 di.Create();
 
-            Process p = Process.GetCurrentProcess();
-            p.PriorityClass = ProcessPriorityClass.RealTime;
+            Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.RealTime;
 
 			WriteLog("[InitSetting] - End");
         }
@@ -534,8 +530,7 @@ namespace WpfApplication
         private void DrawRecAnimation(bool bSizeOnly = false)
         {
 			double original = 60d;
-				double current = Math.Min(area_recanimation.ActualWidth, area_recanimation.ActualHeight);
-				current = 120;
+				double current = 120;
 				double range = current - original, opa_diff = 0.025;
             double opa;
 
@@ -586,8 +581,7 @@ namespace WpfApplication
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                MainWindowViewModel.RECSTATE rec_state = vm.rec_state;
-                switch (rec_state)
+                switch (vm.rec_state)
                 {
                     default:
                         break;
@@ -614,9 +608,6 @@ namespace WpfApplication
                         PropertyPath path_scalingX = new PropertyPath("(0).(1)", new DependencyProperty[] { FrameworkElement.LayoutTransformProperty, ScaleTransform.ScaleXProperty });
                         Storyboard.SetTargetProperty(story_scalingX, path_scalingX);
                         story_scalingX.Children.Add(scalingXAnimation);
-                        story_scalingX.Completed += new EventHandler((param0, param1) =>
-                        {
-                        });
                         story_scalingX.Begin(area_pauseshift);
 
                         btn_pcsound.IsEnabled = true;
@@ -638,8 +629,8 @@ namespace WpfApplication
                         if (Btn_rec.IsFocused)
                             Btn_stop.Focus();
 
-                        bool bFocus = Btn_pause_.IsFocused;
-                        Btn_pause_.Visibility = Visibility.Hidden;
+                        bool bFocus = Btn_resume.IsFocused;
+                        Btn_resume.Visibility = Visibility.Hidden;
                         Btn_pause.Visibility = Visibility.Visible;
                         if (bFocus)
                             Btn_pause.Focus();
@@ -671,9 +662,9 @@ namespace WpfApplication
                         
                         bFocus = Btn_pause.IsFocused;
                         Btn_pause.Visibility = Visibility.Hidden;
-                        Btn_pause_.Visibility = Visibility.Visible;
+                        Btn_resume.Visibility = Visibility.Visible;
                         if (bFocus)
-                            Btn_pause_.Focus();
+                            Btn_resume.Focus();
                         
                         rec_timer.Stop();
                         break;
@@ -821,7 +812,7 @@ namespace WpfApplication
 			gomrec.SetPosY( (int)Top );
 			gomrec.SetWidth( (uint)ActualWidth );
 			gomrec.SetHeight( (uint)ActualHeight );
-			gomrec.SetShowSub( (col_sub.ActualWidth == 0 ? false : true) );
+			gomrec.SetShowSub( col_sub.ActualWidth != 0 );
 			gomrec.SetSubWidth( (uint)fWidth_sub_back );
 			gomrec.SaveOption();
 			
@@ -852,8 +843,7 @@ namespace WpfApplication
 			strLangTmp = strLangTmp.ToLower();
 			string strBuild = app.GetBuildTypeString();
 			
-			string strDALNETROPopup = string.Empty;
-            strDALNETROPopup = string.Format("/product={0} /lang={1} /build={2}", strProduct, strLangTmp, strBuild);
+			string strDALNETROPopup = string.Format("/product={0} /lang={1} /build={2}", strProduct, strLangTmp, strBuild);
 
 			try
 			{

@@ -73,7 +73,7 @@ namespace WpfApplication
         protected override void OnContentRendered(EventArgs e)
         {
             base.OnContentRendered(e);
-            (Owner as IWin_SchedulerAddDlgNotifier)?.IWin_SchedulerAddDlgOpend();
+            (Owner as IWin_SchedulerAddDlgNotifier)?.IWin_SchedulerAddDlgOpened();
         }
 
         private void SetWeekdays(bool bMon, bool bTue, bool bWed, bool bThu, bool bFri, bool bSat, bool bSun)
