@@ -41,10 +41,9 @@ namespace WpfApplication
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            AppDomain currentDomain = AppDomain.CurrentDomain;
             // Registered on the whole AppDomain, so exceptions left unhandled on any thread reach
             // HandleException.
-            currentDomain.UnhandledException += new UnhandledExceptionEventHandler(HandleException);
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(HandleException);
 
 			Process preProcess = null;
 			Process currentProcess = Process.GetCurrentProcess();
@@ -103,7 +102,7 @@ namespace WpfApplication
 				// WaitOne below.
 				mutex = new Mutex(false, mutexName);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 ForceExitApp();
                 return;
@@ -182,7 +181,7 @@ namespace WpfApplication
             resource.Source = new Uri(strFile, UriKind.Relative);
             Application.Current.Resources.MergedDictionaries.Add(resource);
 
-            // LordaZa 의 경로에 Lang언어window에 입력하였던 새로만든 언어xaml을 가져오기 위해 추가한 코드u
+            // LordaZa 의 경로에 Lang언어window에 입력하였던 새로만든 언어xaml을 가져오기 위해 추가한 코드
             string strPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
             strPath = System.IO.Path.Combine(strPath, "Pelvonex\\LordaZa\\lang_LordaZa.xaml");
 
@@ -223,8 +222,7 @@ namespace WpfApplication
         public string GetLangString()
         {
             string strLang = string.Empty;
-            Lang lang = GetLang();
-            switch (lang)
+            switch (GetLang())
             {
                 case Lang.KOR:
                     strLang = "kor";
@@ -245,9 +243,7 @@ namespace WpfApplication
         public string GetBuildTypeString()
         {
             // Returns the same constant on every call.
-            string sBuildType = "new_kor";
-
-            return sBuildType;
+            return "new_kor";
         }
         #endregion
 
@@ -264,10 +260,10 @@ namespace WpfApplication
             switch (theme)
             {
                 case THEME.THEME_DEFAULT:
-                    strFile = string.Format(@".\MyControlDesign_DefaultTheme.xaml");
+                    strFile = @".\MyControlDesign_DefaultTheme.xaml";
                     break;
                 case THEME.THEME_DARK:
-                    strFile = string.Format(@".\MyControlDesign_DarkTheme.xaml");
+                    strFile = @".\MyControlDesign_DarkTheme.xaml";
                     break;
             }
             resource.Source = new Uri(strFile, UriKind.Relative);

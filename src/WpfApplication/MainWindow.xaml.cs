@@ -503,7 +503,7 @@ namespace WpfApplication
                             opacityAnimation.Duration = dur_100ms;
                             opacityAnimation.From = element.Opacity;
                             opacityAnimation.To = 0;
-                            opacityAnimation.Completed += new EventHandler((param0, param1) =>
+                            opacityAnimation.Completed += new EventHandler((s, a) =>
                             {
                                 element.Visibility = bHideCollapsed ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Hidden;
                             });

@@ -113,8 +113,7 @@ namespace WpfApplication
 
             this._RefreshFilenameCombo();
 
-            int nOpt = vm.bMuteSysSound ? 1 : 0;
-            gomrec.SendCommand(CONTROLLER_COMMAND.CMD_SET_SYSSOUNDOFF, (IntPtr)nOpt, IntPtr.Zero);
+            gomrec.SendCommand(CONTROLLER_COMMAND.CMD_SET_SYSSOUNDOFF, (IntPtr)(vm.bMuteSysSound ? 1 : 0), IntPtr.Zero);
             this.Topmost = win_main.Topmost;
             this.BtnGhostUsage.Visibility = System.Windows.Visibility.Visible;
             this.area_HideInfoArea.Visibility = System.Windows.Visibility.Collapsed;
@@ -125,13 +124,12 @@ namespace WpfApplication
 
         #endregion
 
-        private void LabelCodec_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ComboCodec_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             string strSelected = (sender as ComboBox).SelectedItem as string;
             if (strSelected.CompareTo("mp3") == 0 && vm.osver == eOSVER.OSVERSION_7 && !vm.CheckLame())
             {
-                eMYENCODER enum_cur_enc = gomrec.GetCurrentEncoder();
-                ComboCodec.SelectedIndex = (int)enum_cur_enc;
+                ComboCodec.SelectedIndex = (int)gomrec.GetCurrentEncoder();
                 // show ffmpeg link
                 TextBlock txtMsgFFMpeg = new TextBlock();
                 txtMsgFFMpeg.Text = (string)FindResource("Message.alert_lame__mp3_not_avaliable");
@@ -143,7 +141,7 @@ namespace WpfApplication
                 btnMsgFFMpeg1.HorizontalAlignment = HorizontalAlignment.Center;
                 btnMsgFFMpeg1.Style = (Style)FindResource("ButtonStyleNone");
                 btnMsgFFMpeg1.Content = txtMsgFFMpeg1;
-                btnMsgFFMpeg1.Click += delegate(object param0, RoutedEventArgs param1)
+                btnMsgFFMpeg1.Click += delegate
                 {
                     string strLink = FindResource("Message.alert_lame_link").ToString();
                     System.Diagnostics.Process.Start(strLink);
@@ -176,7 +174,7 @@ namespace WpfApplication
                         item.Tag = each.nVal;
                         ComboQuality.Items.Add(item);
 
-                        if (current_value == (int)Convert.ToInt32(item.Tag.ToString()))
+                        if (current_value == Convert.ToInt32(item.Tag.ToString()))
                         {
                             ComboQuality.SelectedItem = item;
                             bSelection = true;
@@ -191,7 +189,7 @@ namespace WpfApplication
             }
         }
 
-        private void LabelQuality_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ComboQuality_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (false == IsLoaded || false == bInit)
             {
@@ -201,15 +199,14 @@ namespace WpfApplication
             ComboBoxItem selected_qlt = (sender as ComboBox).SelectedItem as ComboBoxItem;
             if (selected_qlt != null)
             {
-                int quality_val = (int)Convert.ToInt32(selected_qlt.Tag.ToString());
+                int quality_val = Convert.ToInt32(selected_qlt.Tag.ToString());
                 string codec_str = ComboCodec.SelectedItem.ToString();
                 gomrec.SetCurrentEncoder(codec_str, quality_val);
 
                 // update UI of main window
                 if (vm != null)
                 {
-                    string formatted_str = codec_str + ", " + (string)selected_qlt.Content;
-                    vm.str_codec_quality = formatted_str;
+                    vm.str_codec_quality = codec_str + ", " + (string)selected_qlt.Content;
                 }
             }
         }
@@ -444,14 +441,14 @@ namespace WpfApplication
                 return;
             }
 
-            bool rendered_type = vm.FindDevice(REC_TARGET.RT_PCSOUND);
-            bool captured_type = vm.FindDevice(REC_TARGET.RT_MIC);
+            bool bExistPC = vm.FindDevice(REC_TARGET.RT_PCSOUND);
+            bool bExistMic = vm.FindDevice(REC_TARGET.RT_MIC);
 
             bool bAutoSelect = false;
             switch (vm.enumRecTarget)
             {
                 case REC_TARGET.RT_PCSOUND:
-                    if (rendered_type)
+                    if (bExistPC)
                     {
                         combo_device_target.SelectedItem = comboitem_pcsound;
                     }
@@ -461,7 +458,7 @@ namespace WpfApplication
                     }
                     break;
                 case REC_TARGET.RT_MIC:
-                    if (captured_type)
+                    if (bExistMic)
                     {
                         combo_device_target.SelectedItem = comboitem_mic;
                     }
@@ -474,12 +471,12 @@ namespace WpfApplication
 
             if (bAutoSelect)
             {
-                if (rendered_type)
+                if (bExistPC)
                 {
                     combo_device_target.SelectedItem = comboitem_pcsound;
                     vm.enumRecTarget = REC_TARGET.RT_PCSOUND;
                 }
-                else if (captured_type)
+                else if (bExistMic)
                 {
                     combo_device_target.SelectedItem = comboitem_mic;
                     vm.enumRecTarget = REC_TARGET.RT_MIC;
@@ -521,8 +518,7 @@ namespace WpfApplication
 
                     ComboBoxItem item = new ComboBoxItem();
                     item.Content = mmd.FriendlyName;
-                    string description = gomrec.GetDeviceString(mmd.ID, 0);
-                    item.ToolTip = description;
+                    item.ToolTip = gomrec.GetDeviceString(mmd.ID, 0);
 
                     if (default_sid.CompareTo(mmd.ID) == 0)
 					{
@@ -547,11 +543,11 @@ namespace WpfApplication
                     }
                 }
 
-                ComboBoxItem render_seleceditem = combo_device_render.SelectedItem as ComboBoxItem;
-                if (null != render_seleceditem &&
-                    null != render_seleceditem.ToolTip)
+                ComboBoxItem render_selecteditem = combo_device_render.SelectedItem as ComboBoxItem;
+                if (null != render_selecteditem &&
+                    null != render_selecteditem.ToolTip)
                 {
-                    combo_device_render.ToolTip = render_seleceditem.ToolTip;
+                    combo_device_render.ToolTip = render_selecteditem.ToolTip;
                 }
             }
         }
@@ -592,8 +588,7 @@ namespace WpfApplication
 
                     ComboBoxItem item = new ComboBoxItem();
                     item.Content = mmd.FriendlyName;
-                    string description = gomrec.GetDeviceString(mmd.ID, 0);
-                    item.ToolTip = description;
+                    item.ToolTip = gomrec.GetDeviceString(mmd.ID, 0);
 
                     sEndpointInfo info = new sEndpointInfo(mmd.ID, mmd.FriendlyName, false);
                     item.Tag = info;
@@ -622,11 +617,11 @@ namespace WpfApplication
                     }
                 }
 
-                ComboBoxItem capture_seleceditem = combo_device_capture.SelectedItem as ComboBoxItem;
-                if (null != capture_seleceditem &&
-                    null != capture_seleceditem.ToolTip)
+                ComboBoxItem capture_selecteditem = combo_device_capture.SelectedItem as ComboBoxItem;
+                if (null != capture_selecteditem &&
+                    null != capture_selecteditem.ToolTip)
                 {
-                    combo_device_capture.ToolTip = capture_seleceditem.ToolTip;
+                    combo_device_capture.ToolTip = capture_selecteditem.ToolTip;
                 }
             }
         }
@@ -767,7 +762,7 @@ namespace WpfApplication
                         int x = (int)(pt.X - (cx / 2));
                         int y = (int)(pt.Y - (cy / 2));
 
-                        SafeNativeMethods.SetWindowPos(_pro.MainWindowHandle, (IntPtr)0, x, y, 0, 0, 0x0001);
+                        SafeNativeMethods.SetWindowPos(_pro.MainWindowHandle, IntPtr.Zero, x, y, 0, 0, 0x0001);
                     }));
                 }
                 catch
@@ -799,10 +794,7 @@ namespace WpfApplication
             ComboBoxItem combo_seltarget = this.combo_device_target.SelectedItem as ComboBoxItem;
             if (null != combo_seltarget)
             {
-                bool rendered_type = vm.FindDevice(REC_TARGET.RT_PCSOUND);
-                bool captured_type = vm.FindDevice(REC_TARGET.RT_MIC);
-
-                ComboBoxItem combo_selitem_speaker = null;
+                ComboBoxItem combo_selitem_device = null;
                 switch (combo_seltarget.Tag.ToString())
                 {
                     case "render":
@@ -814,7 +806,7 @@ namespace WpfApplication
                                 win_main.combo_device_target.SelectedItem = win_main.comboitem_pcsound;
                             }
 
-                            combo_selitem_speaker = this.combo_device_render.SelectedItem as ComboBoxItem;
+                            combo_selitem_device = this.combo_device_render.SelectedItem as ComboBoxItem;
                         }
                         break;
                     case "capture":
@@ -823,10 +815,10 @@ namespace WpfApplication
                             vm.enumRecTarget = REC_TARGET.RT_MIC;
                             if (REC_TARGET.RT_MIC == vm.enumRecTarget)
                             {
-                                combo_selitem_speaker = this.combo_device_capture.SelectedItem as ComboBoxItem;
-                                if (null != combo_selitem_speaker)
+                                combo_selitem_device = this.combo_device_capture.SelectedItem as ComboBoxItem;
+                                if (null != combo_selitem_device)
                                 {
-                                    if (null != combo_selitem_speaker.Tag)
+                                    if (null != combo_selitem_device.Tag)
                                     {
                                         if (null!=win_main.combo_device_target)
                                         {
@@ -847,9 +839,9 @@ namespace WpfApplication
                         break;
                 }
 
-                if (null != combo_selitem_speaker)
+                if (null != combo_selitem_device)
                 {
-                    sEndpointInfo info = combo_selitem_speaker.Tag as sEndpointInfo;
+                    sEndpointInfo info = combo_selitem_device.Tag as sEndpointInfo;
                     if (null != info)
                     {
                         gomrec.SetEndpoint(info);
@@ -1003,7 +995,6 @@ namespace WpfApplication
                 return;
             }
 
-            object selObj = this.combo_samplename.SelectedItem;
             vm.nFilenamingIndex = this.combo_samplename.SelectedIndex;
         }
 
@@ -1012,8 +1003,7 @@ namespace WpfApplication
             Win_FilenameList win = new Win_FilenameList(FileNameListType.FNLT_MAIN);
             win.Owner = this;
             var result = win.MyShowDialog();
-            if (false != result &&
-                true == result)
+            if (true == result)
             {
                 #region old version
                 _RefreshFilenameCombo(win.nSelected);

@@ -15,8 +15,7 @@ namespace WpfApplication
     {
         public static Boolean IsConnectedToInternet()
         {
-            Boolean isUp = NetworkInterface.GetIsNetworkAvailable();
-            return isUp;
+            return NetworkInterface.GetIsNetworkAvailable();
         }
         public static Win_Update win_this = null;
 
@@ -39,8 +38,7 @@ namespace WpfApplication
 
         private void CheckUpdate()
         {
-            UPDATE_STATE state = _CheckUpdate();
-            UISetting(state);
+            UISetting(_CheckUpdate());
         }
 
         public delegate void AsyncCheckUpdateDelegate();
@@ -94,9 +92,6 @@ namespace WpfApplication
                 result = true;
             }
 
-            sr.Close();
-            st.Close();
-            response.Close();
 
             return result;
         }
@@ -131,8 +126,7 @@ namespace WpfApplication
                     {
                         try
                         {
-                            int ex = myProcess.ExitCode;
-                            state = _ProcessCheckUpdateResult(ex);
+                            state = _ProcessCheckUpdateResult(myProcess.ExitCode);
                         }
                         catch
                         {
@@ -165,14 +159,12 @@ namespace WpfApplication
         private void ProcessCheckUpdateResult(int excode)
         {
 
-            UPDATE_STATE state = _ProcessCheckUpdateResult(excode);
-            UISetting(state);
+            UISetting(_ProcessCheckUpdateResult(excode));
         }
 
         private static UPDATE_STATE _ProcessCheckUpdateResult(int excode)
         {
-            short excode16short = (short)excode;
-            ERROR_CODE code = (ERROR_CODE)excode16short;
+            ERROR_CODE code = (ERROR_CODE)(short)excode;
             UPDATE_STATE state = UPDATE_STATE.US_WAITING;
 
             switch (code)
@@ -202,7 +194,7 @@ namespace WpfApplication
             switch (state)
             {
                 case UPDATE_STATE.US_WAITING:
-                    dock_wating.Visibility = Visibility.Visible;
+                    dock_waiting.Visibility = Visibility.Visible;
                     dock_needupdate.Visibility = Visibility.Hidden;
                     dock_noupdate.Visibility = Visibility.Hidden;
                     dock_networkerror.Visibility = Visibility.Hidden;
@@ -210,7 +202,7 @@ namespace WpfApplication
                     break;
 
                 case UPDATE_STATE.US_NEEDUPDATE:
-                    dock_wating.Visibility = Visibility.Hidden;
+                    dock_waiting.Visibility = Visibility.Hidden;
                     dock_needupdate.Visibility = Visibility.Visible;
                     dock_noupdate.Visibility = Visibility.Hidden;
                     dock_networkerror.Visibility = Visibility.Hidden;
@@ -218,7 +210,7 @@ namespace WpfApplication
                     break;
 
                 case UPDATE_STATE.US_NOUPDATE:
-                    dock_wating.Visibility = Visibility.Hidden;
+                    dock_waiting.Visibility = Visibility.Hidden;
                     dock_needupdate.Visibility = Visibility.Hidden;
                     dock_noupdate.Visibility = Visibility.Visible;
                     dock_networkerror.Visibility = Visibility.Hidden;
@@ -226,7 +218,7 @@ namespace WpfApplication
                     break;
 
                 case UPDATE_STATE.US_NOTCONNECTED:
-                    dock_wating.Visibility = Visibility.Hidden;
+                    dock_waiting.Visibility = Visibility.Hidden;
                     dock_needupdate.Visibility = Visibility.Hidden;
                     dock_noupdate.Visibility = Visibility.Hidden;
                     dock_networkerror.Visibility = Visibility.Visible;
@@ -234,7 +226,7 @@ namespace WpfApplication
                     break;
 
                 default:
-                    dock_wating.Visibility = Visibility.Hidden;
+                    dock_waiting.Visibility = Visibility.Hidden;
                     dock_needupdate.Visibility = Visibility.Hidden;
                     dock_noupdate.Visibility = Visibility.Hidden;
                     dock_networkerror.Visibility = Visibility.Hidden;
@@ -245,8 +237,7 @@ namespace WpfApplication
 
         private void UpdateProgram()
         {
-            UPDATE_STATE state = _UpdateProgram();
-            UISetting(state);
+            UISetting(_UpdateProgram());
         }
 
         public static UPDATE_STATE _UpdateProgram()
@@ -268,16 +259,16 @@ namespace WpfApplication
             var param = String.Format("<GRLAUNCHER_PARAM Command='run' Lang='{0}' AgentName='{1}' ProgramID='{2}' SilentMessage='1' AutoInstall='0' CheckMinorVersion='1' CheckBuildVersion='1' CheckDisabled='1'/>",
                                        lang, agentname, progname);
 
-            var orgdatapath = AppDomain.CurrentDomain.BaseDirectory + "GrLauncher.exe";
-            var copydatapath = datafolder + "GrLauncher.exe";
+            var orgexepath = AppDomain.CurrentDomain.BaseDirectory + "GrLauncher.exe";
+            var copyexepath = datafolder + "GrLauncher.exe";
 
             var orginipath = AppDomain.CurrentDomain.BaseDirectory + "GrLauncher.ini";
             var copyinipath = datafolder + "GrLauncher.ini";
 
             try
             {
-                File.Delete(copydatapath);
-                File.Copy(orgdatapath, copydatapath);
+                File.Delete(copyexepath);
+                File.Copy(orgexepath, copyexepath);
 
                 File.Delete(copyinipath);
                 File.Copy(orginipath, copyinipath);
@@ -290,7 +281,7 @@ namespace WpfApplication
             using Process myProcess = new Process();
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.WorkingDirectory = datafolder;
-            startInfo.FileName = copydatapath;
+            startInfo.FileName = copyexepath;
             startInfo.Arguments = "\"" + param + "\"";
             startInfo.CreateNoWindow = true;
             startInfo.UseShellExecute = false;
@@ -306,8 +297,7 @@ namespace WpfApplication
                     {
                         try
                         {
-                            int ex = myProcess.ExitCode;
-                            state = _ProcessCheckUpdateResult(ex);
+                            state = _ProcessCheckUpdateResult(myProcess.ExitCode);
 
 
                         }
