@@ -27,7 +27,7 @@ namespace CLILordaZa
         WasapiCapture cap;
         MMDevice devCap;
         WaveFileWriter wRaw;
-        long nRawFrames, nLastData;   // frames written, ms of the last captured data
+        long nRawFrames, nLastDataMs;   // frames written, ms of the last captured data
         readonly Stopwatch swRec = new Stopwatch();
         volatile eREC_STATE nRecState = eREC_STATE.STATE_STOP;
         int nCount;
@@ -153,7 +153,7 @@ namespace CLILordaZa
                 {
                     wRaw.WriteSamples(arr, 0, arr.Length);
                     nRawFrames += nFrames;
-                    nLastData = swRec.ElapsedMilliseconds;
+                    nLastDataMs = swRec.ElapsedMilliseconds;
                 }
             }
             FireF(CONTROLLER_CALLBACK.CBCMD_VOLPEAK, Math.Min(1f, fPeak));
@@ -169,7 +169,7 @@ namespace CLILordaZa
                 if (wRaw != null && nRecState != eREC_STATE.STATE_PAUSE)
                 {
                     long nWant = (long)(swRec.Elapsed.TotalSeconds * wRaw.WaveFormat.SampleRate);
-                    if (epCap.bLoopback && nWant > nRawFrames && swRec.ElapsedMilliseconds - nLastData > 200)
+                    if (epCap.bLoopback && nWant > nRawFrames && swRec.ElapsedMilliseconds - nLastDataMs > 200)
                     {
                         wRaw.WriteSamples(new float[(nWant - nRawFrames) * 2], 0, (int)(nWant - nRawFrames) * 2);
                         nRawFrames = nWant;
@@ -273,7 +273,7 @@ namespace CLILordaZa
                 strAutoFileNaming = (t == null) ? recDef.strAutoFileNaming : t.strFileNamingRule,
                 strSaveFolder = GetSaveFolder(),
                 caller = (t == null) ? eRecCaller.RC_USER : eRecCaller.RC_SCHEDULER,
-                cmd = (eCommandWhenStop)(t == null ? 0 : t.nCommand),
+                cmd = (t == null) ? eCommandWhenStop.CWS_NOTHING : (eCommandWhenStop)t.nCommand,
                 nTimerID = (t == null) ? 0 : t.nID,
                 enc = (t == null) ? GetCurrentEncoder() : (eMYENCODER)Enc(t.nCodecIndex),
             };
@@ -285,7 +285,7 @@ namespace CLILordaZa
             {
                 strCurPath = NewTarget();
                 WaveFileWriter w = NewRaw(out strRawPath);
-                lock (oRec) { wRaw = w; nRawFrames = nLastData = 0; swRec.Restart(); }
+                lock (oRec) { wRaw = w; nRawFrames = nLastDataMs = 0; swRec.Restart(); }
             }
             catch (Exception)
             {
@@ -329,7 +329,7 @@ namespace CLILordaZa
                 return;
             string strTarget2 = NewTarget(), strRaw2;
             WaveFileWriter w2 = NewRaw(out strRaw2), w;
-            lock (oRec) { w = wRaw; wRaw = w2; nRawFrames = nLastData = 0; swRec.Restart(); }
+            lock (oRec) { w = wRaw; wRaw = w2; nRawFrames = nLastDataMs = 0; swRec.Restart(); }
             SetState(eREC_STATE.STATE_FINISHREC, bAuto);
             Finish(w, strRawPath, strCurPath);
             SetState(eREC_STATE.STATE_STOP, bAuto);

@@ -51,7 +51,7 @@ namespace NamespaceManaged
         /// so readers of sName may meet either value.
         /// </summary>
         public sEndpointInfo(string sID, bool bLoopback) { this.sID = sID; this.bLoopback = bLoopback; }
-        public sEndpointInfo() { string h=""; sID = h; sName = h; bLoopback = false; }
+        public sEndpointInfo() { sID = ""; sName = ""; bLoopback = false; }
     }
 
     public class sTriggerInfo
@@ -76,9 +76,8 @@ namespace NamespaceManaged
             nShiftUsings = 0;   // no shift use
 
             // no auto file naming
-            string h = "";
-            strFilenameTemplate = h;
-            strWidth_Height = h;
+            strFilenameTemplate = "";
+            strWidth_Height = "";
         }
     };
 
@@ -97,8 +96,7 @@ namespace NamespaceManaged
         public sRecInfo()
         {
             // show save file dialog
-            string h = "";
-            strTitle = h;
+            strTitle = "";
 
             // encoder info
             enc = eMYENCODER.ENCODER_MP3;
@@ -107,8 +105,8 @@ namespace NamespaceManaged
 
             // file info
             bUseAutoFileNaming = false;
-            strAutoFileNaming = h;
-            strSaveFolder = h;
+            strAutoFileNaming = "";
+            strSaveFolder = "";
 
             // recording info
             caller = eRecCaller.RC_USER;
@@ -187,10 +185,9 @@ namespace NamespaceManaged
             nDateEnd = 0;
             nID = 0;
             dwDuration = 0;
-            string h = "";
-            strTargetUrl = h;
-            strComment = h;
-            strDetail = h;
+            strTargetUrl = "";
+            strComment = "";
+            strDetail = "";
             nTarget = eSchedulerTarget.ST_PC;
             bMon = false;
             bTue = false;
@@ -204,12 +201,12 @@ namespace NamespaceManaged
             nBeforeCommand = 1;
             nCodecIndex = 0;
             nQualityIndex = 0;
-            strFileNamingRule = h;
+            strFileNamingRule = "";
             nFileNamingIndex = 0;
             bCreateFolder = false;
             nCommand = 0;
             bIng = false;
-            strPath = h;
+            strPath = "";
             bAllowDelayStart = false;
         }
     };

@@ -10,7 +10,7 @@ namespace LordaZa.Tests
         [Fact]
         public async Task SetCookieReplyKeepsTheServersCookie()
         {
-            (string url, Task<string> req) = EngineTests.Serve(EngineTests.B("HTTP/1.0 200 OK\r\nSet-Cookie: sid=42; Path=/\r\nContent-Type: text/plain\r\n\r\nok"));
+            (string url, Task<string> req) = EngineTests.Serve(EngineTests.Bytes("HTTP/1.0 200 OK\r\nSet-Cookie: sid=42; Path=/\r\nContent-Type: text/plain\r\n\r\nok"));
 #pragma warning disable SYSLIB0014
             CookieAwareWebClient client = new CookieAwareWebClient();
 #pragma warning restore SYSLIB0014

@@ -41,7 +41,7 @@ namespace LordaZa.Tests
 
         bool Got(CONTROLLER_CALLBACK c, long l = 0, long w = 0) { return SpinWait.SpinUntil(() => q.Any(e => e.c == c && e.l == l && e.w == w), 10000); }
 
-        internal static byte[] B(params object[] parts) { return parts.SelectMany(p => p as byte[] ?? Encoding.ASCII.GetBytes((string)p)).ToArray(); }
+        internal static byte[] Bytes(params object[] parts) { return parts.SelectMany(p => p as byte[] ?? Encoding.ASCII.GetBytes((string)p)).ToArray(); }
 
         static byte[] Meta(string s)
         {
@@ -133,8 +133,8 @@ namespace LordaZa.Tests
             eng.SetSaveFolder(dir);
             byte[] m2 = Meta("StreamTitle='Two';");
             (string url, Task<string> req) = Serve(
-                B("HTTP/1.0 200 OK\r\nContent-Type: audio/mpeg\r\nicy-name: Test FM\r\nicy-metaint: 8\r\n\r\nAAAAAAAA", Meta("StreamTitle='One';StreamUrl='';"), "BBBBBBBB", m2[..6]),
-                B(m2[6..], "CCCCCCCC", new byte[] { 0 }, "DDDD"));   // the second block is split across reads
+                Bytes("HTTP/1.0 200 OK\r\nContent-Type: audio/mpeg\r\nicy-name: Test FM\r\nicy-metaint: 8\r\n\r\nAAAAAAAA", Meta("StreamTitle='One';StreamUrl='';"), "BBBBBBBB", m2[..6]),
+                Bytes(m2[6..], "CCCCCCCC", new byte[] { 0 }, "DDDD"));   // the second block is split across reads
 
             eng.SendCommand(CONTROLLER_COMMAND.CMD_RADIO_PLAY, Marshal.StringToHGlobalUni(url), (IntPtr)(int)eRadioPlayState.RPS_RECONLY);
 
@@ -157,12 +157,12 @@ namespace LordaZa.Tests
         [Fact]
         public void StreamScheduleStartsAndStopsWithItsCaptureAndOffEntryStaysQuiet()
         {
-            (string url, _) = Serve(B("HTTP/1.0 200 OK\r\nContent-Type: audio/mpeg\r\n\r\nABCDEFGH"));
+            (string url, _) = Serve(Bytes("HTTP/1.0 200 OK\r\nContent-Type: audio/mpeg\r\n\r\nABCDEFGH"));
             DateTime at = DateTime.Now.AddSeconds(1);
-            sTimerinfo On(int nID, bool bOn) => new sTimerinfo { nID = nID, bOn = bOn, nTarget = eSchedulerTarget.ST_STREAMMINGADDRESS, strTargetUrl = url, dwDuration = 1,
+            sTimerinfo StreamEntry(int nID, bool bOn) => new sTimerinfo { nID = nID, bOn = bOn, nTarget = eSchedulerTarget.ST_STREAMMINGADDRESS, strTargetUrl = url, dwDuration = 1,
                 nYear = at.Year, nMonth = at.Month, nDate = at.Day, nHour = at.Hour, nMinute = at.Minute, nSecond = at.Second, nCommand = (int)eCommandWhenStop.CWS_SHUTDOWN };
-            sTimerinfo on = On(41, true);
-            eng.SetSchedulerList(new[] { on, On(42, false) });
+            sTimerinfo on = StreamEntry(41, true);
+            eng.SetSchedulerList(new[] { on, StreamEntry(42, false) });
             eng.BeginMainTimer();
 
             Assert.True(Got(CONTROLLER_CALLBACK.CBCMD_SHUTDOWN));
