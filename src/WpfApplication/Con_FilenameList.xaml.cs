@@ -149,10 +149,10 @@ namespace WpfApplication
         private void txtbox_TextChanged(object sender, TextChangedEventArgs e)
         {
             int selectedIdx = txtbox.SelectionStart;
-            string strList = MainWindowViewModel.CheckFilenameString(txtbox.Text, win_parent );
-            if (strList != txtbox.Text)
+            string strChecked = MainWindowViewModel.CheckFilenameString(txtbox.Text, win_parent );
+            if (strChecked != txtbox.Text)
             {
-                txtbox.Text = strList;
+                txtbox.Text = strChecked;
                 txtbox.Select(selectedIdx-1, 0);
             }
         }

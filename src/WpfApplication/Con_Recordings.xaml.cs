@@ -69,10 +69,10 @@ namespace WpfApplication
             anim.FillBehavior = FillBehavior.Stop;
             anim.From = 0;
             anim.To = 50;
-            anim.Completed += (EventHandler)((a, b) =>
+            anim.Completed += (a, b) =>
             {
                 Height = Double.NaN;
-            });
+            };
 
             this.BeginAnimation(UserControl.HeightProperty, anim);
             area_detail.Height = 0;
@@ -85,10 +85,10 @@ namespace WpfApplication
             watcher.Filter = Path.GetFileName(strPath);
             watcher.Renamed += new RenamedEventHandler(watcher_Renamed);
             watcher.Deleted += new FileSystemEventHandler(watcher_Deleted);
-            watcher.Changed += (FileSystemEventHandler)((a, b) =>
+            watcher.Changed += (a, b) =>
             {
                 UpdateTotalTime();
-            });
+            };
             watcher.EnableRaisingEvents = true;
         }
 
@@ -118,11 +118,11 @@ namespace WpfApplication
             this.strPath = strPath;
 
             int indexOfPath = strPath.LastIndexOf("\\");
-            string strTmp = strPath.Substring(indexOfPath + 1);
+            string strFileName = strPath.Substring(indexOfPath + 1);
 
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                label_title.Text = strTmp;
+                label_title.Text = strFileName;
 
                 FileInfo fileInfo = new FileInfo(strPath);
                 label_date.Content = fileInfo.CreationTime.ToString("yyyy-MM-dd");
@@ -141,9 +141,9 @@ namespace WpfApplication
 
                 double fTime_safe = fTime < 0 ? 0 : fTime;
                 uint nTime = (uint)(fTime_safe);
-                uint nTime_h = (uint)(nTime / 60 / 60);
-                uint nTime_m = (uint)(nTime % 3600 / 60);
-                uint nTime_s = (uint)(nTime % 60);
+                uint nTime_h = nTime / 60 / 60;
+                uint nTime_m = nTime % 3600 / 60;
+                uint nTime_s = nTime % 60;
 
                 string strTime = nTime_h >= 1 ? string.Format("{0}:{1:00}:{2:00}", nTime_h, nTime_m, nTime_s) : string.Format("{0:00}:{1:00}", nTime_m, nTime_s);
                 label_time.Content = strTime;
@@ -197,13 +197,13 @@ namespace WpfApplication
             {
                 anim.To = 82.0f;
 
-               anim.Completed += (EventHandler)((a, b) =>
+               anim.Completed += (a, b) =>
                 {
                     if (fTime < 0.0)
                     {
-                        UpdateTotalTime(); ;
+                        UpdateTotalTime();
                     }
-                });
+                };
             }
             else
             {
@@ -217,7 +217,7 @@ namespace WpfApplication
 
             double fTime_safe = fTime < 0.0 ? 0.0 : fTime;
             uint nTime = (uint)(fTime_safe);
-            uint nTime_h = (uint)(nTime / 60 / 60);
+            uint nTime_h = nTime / 60 / 60;
 
             if (nTime_h >= 100)
             {
@@ -349,13 +349,13 @@ namespace WpfApplication
             if ((int)fCurrentTime_back != (int)f)
             {
                 uint nCurTime = (uint)f;
-                uint nCurTime_h = (uint)(nCurTime / 3600);
-                uint nCurTime_m = (uint)(nCurTime % 3600 / 60);
-                uint nCurTime_s = (uint)(nCurTime % 60);
+                uint nCurTime_h = nCurTime / 3600;
+                uint nCurTime_m = nCurTime % 3600 / 60;
+                uint nCurTime_s = nCurTime % 60;
 
                 double fTime_safe = fTime < 0.0 ? 0.0 : fTime;
                 uint nTime = (uint)(fTime_safe);
-                uint nTime_h = (uint)(nTime / 60 / 60);
+                uint nTime_h = nTime / 60 / 60;
 
                 if (nTime_h >= 100)
                     LabelPlayTime.Content = String.Format("{0:000}:{1:00}:{2:00}", nCurTime_h, nCurTime_m, nCurTime_s);
@@ -398,8 +398,8 @@ namespace WpfApplication
                 return;
             }
 
-            string strAbsolutePath = "\"" + strPath + "\"";
-            string strParam = "/select, " + strAbsolutePath;
+            string strQuotedPath = "\"" + strPath + "\"";
+            string strParam = "/select, " + strQuotedPath;
             Process.Start("explorer.exe", strParam);
         }
 

@@ -207,8 +207,7 @@ namespace WpfApplication
 		private void btn_onoff_toggled(object sender, RoutedEventArgs e)
 		{
 			// Both Checked and Unchecked land here, so the new state is read from IsChecked.
-			bool bStatus = btn_onoff.IsChecked.Value;
-			SwitchItem(bStatus);
+			SwitchItem(btn_onoff.IsChecked.Value);
 		}
 
 		private void Button_Click_Delete(object sender, RoutedEventArgs e)

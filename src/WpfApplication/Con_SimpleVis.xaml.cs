@@ -18,23 +18,23 @@ namespace WpfApplication
         {
             InitializeComponent();
             da1.FillBehavior = System.Windows.Media.Animation.FillBehavior.HoldEnd;
-            da1.Duration = new Duration(new TimeSpan(0, 0, 0, 0, (int)(550)));
-            da1.From = (0.0);
-            da1.To = (15.0);
+            da1.Duration = new Duration(new TimeSpan(0, 0, 0, 0, 550));
+            da1.From = 0.0;
+            da1.To = 15.0;
             da1.AutoReverse = true;
             da1.RepeatBehavior = new RepeatBehavior(1);
 
             da2.FillBehavior = System.Windows.Media.Animation.FillBehavior.HoldEnd;
-            da2.Duration = new Duration(new TimeSpan(0, 0, 0, 0, (int)(350)));
-            da2.From = (0.0);
-            da2.To = (15.0);
+            da2.Duration = new Duration(new TimeSpan(0, 0, 0, 0, 350));
+            da2.From = 0.0;
+            da2.To = 15.0;
             da2.AutoReverse = true;
             da2.RepeatBehavior = new RepeatBehavior(1);
 
             da3.FillBehavior = System.Windows.Media.Animation.FillBehavior.HoldEnd;
-            da3.Duration = new Duration(new TimeSpan(0, 0, 0, 0, (int)(450)));
-            da3.From = (0.0);
-            da3.To = (15.0);
+            da3.Duration = new Duration(new TimeSpan(0, 0, 0, 0, 450));
+            da3.From = 0.0;
+            da3.To = 15.0;
             da3.AutoReverse = true;
             da3.RepeatBehavior = new RepeatBehavior(1);
 

@@ -30,12 +30,12 @@ namespace WpfApplication
             gomrec = CLordaZa.GetInstance();
 
             InitializeComponent();
-            InitVisAniamtion();
+            InitVisAnimation();
 
             popup.Opacity = 0;
         }
 
-        void InitVisAniamtion()
+        void InitVisAnimation()
         {
             vis_timer.Interval = TimeSpan.FromMilliseconds(100);
             vis_timer.Tick += vis_timer_Tick;
@@ -100,7 +100,7 @@ namespace WpfApplication
             if (!bReverse)
             {
                 VIS_STYLE next = (VIS_STYLE)((int)vs + 1);
-                vs = (VIS_STYLE)((int)vs + 1);
+                vs = next;
                 if (next > VIS_STYLE.VS_BLOCK)
                 {
                     vs = VIS_STYLE.VS_BEGIN;
@@ -110,7 +110,7 @@ namespace WpfApplication
             else
             {
                 VIS_STYLE next = (VIS_STYLE)((int)vs - 1);
-                vs = (VIS_STYLE)((int)vs - 1);
+                vs = next;
                 if (next < VIS_STYLE.VS_BEGIN)
                 {
                     vs = VIS_STYLE.VS_BLOCK;
@@ -425,7 +425,6 @@ namespace WpfApplication
             GridVis.Children.Clear();
 
             // 색
-            var v = new SolidColorBrush(vm.clrVis);
             SolidColorBrush line_c = new SolidColorBrush(vm.clrVis);
             byte r = vm.clrVis.R;
             byte g = vm.clrVis.G;

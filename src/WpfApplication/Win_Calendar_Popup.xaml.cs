@@ -22,17 +22,17 @@ namespace WpfApplication
             this.Margin = new Thickness(0, 5, 0, 0);
             this.Padding = new Thickness(5);
             this.HorizontalAlignment = HorizontalAlignment.Center;
-            this.Click += new RoutedEventHandler(clkANSRCalendarTodayButton);
+            this.Click += new RoutedEventHandler(CalendarTodayButton_Click);
         }
 
-        protected void clkANSRCalendarTodayButton(object sender, RoutedEventArgs e)
+        protected void CalendarTodayButton_Click(object sender, RoutedEventArgs e)
         {
             if (Calendar.BlackoutDates.Contains(DateTime.Now)) //  날짜 선택 가능하도록 한정시켜놓은 상태에서, 오늘 날짜가 선택 불가한 날짜 그룹에 속할 경우
             {
                 System.Windows.Window win = System.Windows.Window.GetWindow(this);
                 System.Windows.Window owner = win.Owner;
-                string ment = this.FindResource("Message.alert_today_unable").ToString();
-                MessageDlg.Show(owner, ment);
+                string strMessage = this.FindResource("Message.alert_today_unable").ToString();
+                MessageDlg.Show(owner, strMessage);
             }
             else
             {
@@ -79,9 +79,9 @@ namespace WpfApplication
         {
             InitializeComponent();
 
-            this.calTodayButton.IsVisibleChanged += delegate(object o, DependencyPropertyChangedEventArgs e)
+            this.calendar.IsVisibleChanged += delegate(object o, DependencyPropertyChangedEventArgs e)
             {
-                if (this.calTodayButton.IsVisible == false)
+                if (this.calendar.IsVisible == false)
                 {
                     this.Visibility = Visibility.Hidden;
                 }
@@ -89,22 +89,22 @@ namespace WpfApplication
 
             if (bUseNotUseButton == true)
             {
-                calTodayButton.Style = this.FindResource("TodayAndNotUseButtonCalendarStyle") as Style;
+                calendar.Style = this.FindResource("TodayAndNotUseButtonCalendarStyle") as Style;
             }
         }
 
         public void SetDate(DateTime dt)
         {
-            this.calTodayButton.DisplayDate = dt;
-            this.calTodayButton.SelectedDate = dt;
+            this.calendar.DisplayDate = dt;
+            this.calendar.SelectedDate = dt;
         }
 
         public void SetBlackoutDates(Microsoft.Windows.Controls.CalendarDateRange range)
         {
-            this.calTodayButton.BlackoutDates.Clear();
+            this.calendar.BlackoutDates.Clear();
             if (range != null)
             {
-                this.calTodayButton.BlackoutDates.Add(range);
+                this.calendar.BlackoutDates.Add(range);
             }
         }
 
@@ -114,7 +114,7 @@ namespace WpfApplication
             Top = top;
 
             this.Visibility = Visibility.Visible;
-            this.calTodayButton.Visibility = Visibility.Visible;
+            this.calendar.Visibility = Visibility.Visible;
         }
 
         protected override void OnDeactivated(EventArgs e)
@@ -124,7 +124,7 @@ namespace WpfApplication
             this.Visibility = Visibility.Hidden;
         }
 
-        private void calTodayButton_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
+        private void calendar_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
             Microsoft.Windows.Controls.Calendar cal = sender as Microsoft.Windows.Controls.Calendar;
             if (cal != null)

@@ -239,8 +239,7 @@ namespace WpfApplication
 
         private Con_FilenameList CreateFilenameItem(string str)
         {
-            var item = new Con_FilenameList(str, this, txtNewName.MaxLength);
-            return item;
+            return new Con_FilenameList(str, this, txtNewName.MaxLength);
         }
 
         private void Add2List(string str, bool bInit = false, bool bDisabled = false)
@@ -337,7 +336,6 @@ namespace WpfApplication
                 txtNewName.Text = text;
                 txtNewName.Select(nPrevPos - 1, 0);
             }
-            return;
         }
 
         private void txtNewName_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -358,7 +356,7 @@ namespace WpfApplication
             for (int i = 0; i < 5; i++)
             {
                 var strSampleKey = string.Format("FilenameManager.sample.default{0}", i + 1);
-                var initString = this.FindResource(strSampleKey).ToString(); ;
+                var initString = this.FindResource(strSampleKey).ToString();
                 if (string.IsNullOrEmpty(initString) == false)
                 {
                     Add2List(initString, true);

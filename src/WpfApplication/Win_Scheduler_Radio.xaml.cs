@@ -117,17 +117,17 @@ namespace WpfApplication
             {
                 for (int i = 0; i < ( cntChannelAll+1 ); i++)
                 {
-                    Border Lab = new Border();
-                    Lab.BorderBrush = Brushes.LightGray;
-                    Lab.BorderThickness = new Thickness(0.5);
+                    Border border_cell = new Border();
+                    border_cell.BorderBrush = Brushes.LightGray;
+                    border_cell.BorderThickness = new Thickness(0.5);
 
-                    Grid.SetRow(Lab, j);
-                    Grid.SetColumn(Lab, i);
-                    GridTable.Children.Add(Lab);
+                    Grid.SetRow(border_cell, j);
+                    Grid.SetColumn(border_cell, i);
+                    GridTable.Children.Add(border_cell);
                 }
             }
 
-            for (int i = 0; i < (24); i++)
+            for (int i = 0; i < 24; i++)
             {
                 TextBlock tb_time = new TextBlock();
                 tb_time.TextWrapping = TextWrapping.Wrap;
@@ -151,25 +151,25 @@ namespace WpfApplication
                 tb_text.FontWeight = FontWeights.Heavy;
                 tb_text.FontSize = 15;
 
-                Grid godParent = new Grid();
-                godParent.Children.Add(tb_text);
-                godParent.Background = Brushes.SlateGray;
-                godParent.Margin = new Thickness(3);
+                Grid grid_head = new Grid();
+                grid_head.Children.Add(tb_text);
+                grid_head.Background = Brushes.SlateGray;
+                grid_head.Margin = new Thickness(3);
 
-                Grid.SetRow(godParent, 0);
-                Grid.SetColumn(godParent, i + 1);
-                GridTableHead.Children.Add(godParent);
+                Grid.SetRow(grid_head, 0);
+                Grid.SetColumn(grid_head, i + 1);
+                GridTableHead.Children.Add(grid_head);
             }
 
             DockPanel[,] pan_child = new DockPanel[cntChannelAll, 24];
-            for (int iChannel = 0; iChannel < 24; iChannel ++ )
+            for (int iHour = 0; iHour < 24; iHour ++ )
             {
-                for (int iTime = 0; iTime < cntChannelAll; iTime++)
+                for (int iChannel = 0; iChannel < cntChannelAll; iChannel++)
                 {
-                    pan_child[iTime, iChannel] = new DockPanel();
-                    DockPanel pan_c = pan_child[iTime, iChannel];
-                    Grid.SetRow(pan_c, iChannel);
-                    Grid.SetColumn(pan_c, iTime + 1);
+                    pan_child[iChannel, iHour] = new DockPanel();
+                    DockPanel pan_c = pan_child[iChannel, iHour];
+                    Grid.SetRow(pan_c, iHour);
+                    Grid.SetColumn(pan_c, iChannel + 1);
                     GridTable.Children.Add(pan_c);
                 }
             }
@@ -241,7 +241,7 @@ namespace WpfApplication
                     DockPanel pan_sub = new DockPanel();
                     pan_sub.Margin = new Thickness(3);
 
-                    pan_sub.MouseEnter += con_MouseEnter;
+                    pan_sub.MouseEnter += pan_sub_MouseEnter;
                     pan_sub.MouseLeave += pan_sub_MouseLeave;
                     pan_sub.MouseDown += pan_sub_MouseDown;
 
@@ -288,43 +288,43 @@ namespace WpfApplication
             }
         }
 
-        void con_MouseEnter(object sender, MouseEventArgs e)
+        void pan_sub_MouseEnter(object sender, MouseEventArgs e)
         {
-            Panel godParent = sender as Panel;
-            if(godParent != null)
+            Panel pan_sub = sender as Panel;
+            if(pan_sub != null)
             {
-                godParent.Background = Brushes.YellowGreen;
+                pan_sub.Background = Brushes.YellowGreen;
             }
         }
 
         void pan_sub_MouseLeave(object sender, MouseEventArgs e)
         {
-            Panel godParent = sender as Panel;
-            if (godParent != null)
+            Panel pan_sub = sender as Panel;
+            if (pan_sub != null)
             {
-                godParent.Background = (godParent != pan_selected)? Brushes.Transparent: Brushes.Orange;
+                pan_sub.Background = (pan_sub != pan_selected)? Brushes.Transparent: Brushes.Orange;
             }
         }
 
         void pan_sub_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Panel godParent = sender as Panel;
-            if (godParent != null)
+            Panel pan_sub = sender as Panel;
+            if (pan_sub != null)
             {
-                if(godParent.Tag != null)
+                if(pan_sub.Tag != null)
                 {
-                    MainWindowViewModel.programInfo tmpinfo = (MainWindowViewModel.programInfo)godParent.Tag;
+                    MainWindowViewModel.programInfo tmpinfo = (MainWindowViewModel.programInfo)pan_sub.Tag;
                     info_selected = tmpinfo;
 
                     string txt = tmpinfo.timeStart.ToString() + " " + tmpinfo.strProgramTitle + String.Format(" ({0})", tmpinfo.info_channel.strName);
-                    label_test.Content = txt;
+                    label_selected.Content = txt;
                 }
 
                 if (pan_selected != null)
                 { 
                     pan_selected.Background = Brushes.Transparent;
                 }
-                pan_selected = godParent;
+                pan_selected = pan_sub;
                 pan_selected.Background = Brushes.Orange;
                 
             }
