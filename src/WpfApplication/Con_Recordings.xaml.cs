@@ -96,7 +96,7 @@ namespace WpfApplication
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                win_main.Request_PlaylistItemDelete2(this, true);
+                win_main.Request_PlaylistItemRemove(this, true);
             }));
         }
 

@@ -64,7 +64,7 @@ namespace WpfApplication
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
-			// Magnecticの重み係数を設定
+			// Magneticの重み係数を設定
 			ResetDeviceDPIWeight();
 			// FindResource throws when the key is missing, and the empty catch then leaves the
 			// default thickness.
@@ -266,7 +266,7 @@ namespace WpfApplication
 		private void CalcMagneticEffect(ref Point pLT, int dockMargin = 15)
 		{
 			// 磁石のように画面端付近まで持ってくると画面端にくっついて移動するように
-			// dockMarginはマグネットのようにピタッと移動する領域の大きさ [pixcel@100%]
+			// dockMarginはマグネットのようにピタッと移動する領域の大きさ [pixel@100%]
 			if (!bUseMagneticEffect)
 			{
 				return;

@@ -207,7 +207,7 @@ namespace WpfApplication
         }
 
         //the file is already gone
-        public void Request_PlaylistItemDelete2(Con_Recordings item, bool b)
+        public void Request_PlaylistItemRemove(Con_Recordings item, bool b)
         {
             if (item.GetTargetItem().IsSelected)
                 Request_PlayStop();
